@@ -70,6 +70,8 @@ namespace Tests
                 .Where(r => r.Values.Any(v => v != "")).ToList();
         }
 
+        private static readonly HashSet<Form> Answered = new HashSet<Form>();
+
         /// <summary>Runs an action, closing every modal dialog it opens; returns their texts.</summary>
         public static List<string> Dialogs(Action action, Action<Form> answer = null)
         {
@@ -78,7 +80,7 @@ namespace Tests
             {
                 timer.Tick += (s, e) =>
                 {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.Modal && Answered.Add(f)).ToList())
                     {
                         FieldInfo field = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                         texts.Add(field != null ? (string)field.GetValue(f) : f.Text);
@@ -102,5 +104,22 @@ namespace Tests
         public void SetMyPortfolio(ITINConnection.Portfolio portf) { }
         public void SetMyTrades(IEnumerable<ITINConnection.MyTrade> mytrade) { }
         public void SetOpenPos(IEnumerable<ITINConnection.OpenPos> openpos) { }
+    }
+
+    /// <summary>The undiscounted Black call, with the normal distribution from erf (Abramowitz–Stegun 7.1.26).</summary>
+    internal static class Black
+    {
+        private static double N(double x)
+        {
+            double z = Math.Abs(x) / Math.Sqrt(2), t = 1 / (1 + 0.3275911 * z);
+            double erf = 1 - (((((1.061405429 * t - 1.453152027) * t) + 1.421413741) * t - 0.284496736) * t + 0.254829592) * t * Math.Exp(-z * z);
+            return 0.5 * (1 + Math.Sign(x) * erf);
+        }
+
+        public static double Call(double sigma, double T, double strike, double F)
+        {
+            double d1 = (Math.Log(F / strike) + 0.5 * sigma * sigma * T) / (sigma * Math.Sqrt(T));
+            return F * N(d1) - strike * N(d1 - sigma * Math.Sqrt(T));
+        }
     }
 }

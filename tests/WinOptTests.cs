@@ -219,6 +219,103 @@ namespace Tests
             Assert.Equal(0, bid[0, 0, 0]);
         }
 
+        [Fact]
+        public void Own_iv_smile_reprices_options_and_switching_it_off_restores_the_quotes()
+        {
+            Open();
+            Show("MO-100");
+            Plugin.U1.nCommand3.PerformClick();
+            Plugin.U1.nCommand3.PerformClick();
+            Win_Opt.Form8 form = Application.OpenForms.OfType<Win_Opt.Form8>().Single();
+            Application.DoEvents();
+            DataGridView files = form.Controls.OfType<DataGridView>().Single();
+            int row = files.Rows.Cast<DataGridViewRow>().Single(r => Convert.ToString(r.Cells[0].Value).EndsWith("RTS-3.27M180327.vlt")).Index;
+            Host.Call(form, "nDataGridView1_CellContentClick", files, new DataGridViewCellEventArgs(1, row));
+            Dictionary<string, string> put = Show("MO-100").Single(r => r["CPF"] == "PA");
+            // The sample smile: samt 25, betta -1.5, lambda 2, clamped to [20, 45]; F 120000, strike 110000.
+            double T = ((new DateTime(2027, 3, 18, 18, 45, 0) - DateTime.Now).TotalDays + 19.0 / 24) / 365;
+            double YP = -Math.Log(120000 / 110000.0) / 25 / Math.Sqrt(T) * 100;
+            double vol = 25 * (1 + YP / 6 * -1.5 + YP * YP / 24 * 2);
+            double price = Black.Call(vol / 100, T, 110000, 120000) - 120000 + 110000;
+            Assert.Equal(Math.Round(vol, 2), double.Parse(put["Volat"]), 2);
+            Assert.InRange(double.Parse(put["Teort_pr"]), -2 * price - 2, -2 * price + 2);
+            Host.Call(form, "nDataGridView1_CellContentClick", files, new DataGridViewCellEventArgs(1, row));
+            put = Show("MO-100").Single(r => r["CPF"] == "PA");
+            Assert.Equal(new[] { "32.67", "-7300" }, new[] { put["Volat"], put["Teort_pr"] });
+            form.Close();
+            Assert.False(Host.Field<bool>(typeof(Plugin), "bF8"));
+        }
+
+        [Fact]
+        public void Double_click_opens_the_trade_window_of_the_row_and_dispose_closes_it()
+        {
+            Open();
+            List<Dictionary<string, string>> rows = Show("ST-002");
+            int index = rows.FindIndex(r => r["Instrmt"] == "Si-3.27M180327CA95000");
+            DataGridView grid = Host.Grid(_plugin);
+            grid.CurrentCell = grid[0, index];
+            Host.Call(grid, "OnCellDoubleClick", new DataGridViewCellEventArgs(0, index));
+            Win_Opt.Form1 trade = Application.OpenForms.OfType<Win_Opt.Form1>().Single();
+            Assert.Equal("Базовый актив: Si-3.27\nЭкспирация: M180327\nТип: Call\nСтрайк: 95000", trade.Controls[0].Text);
+            _plugin.Dispose();
+            Assert.True(trade.IsDisposed);
+        }
+
+        private void Export(string command, Action<Form> answer = null, List<string> dialogs = null)
+        {
+            ToolStripItem item = Host.Grid(_plugin).ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == command);
+            List<string> texts = Host.Dialogs(item.PerformClick, answer);
+            dialogs?.AddRange(texts);
+        }
+
+        [Fact]
+        public void Text_export_writes_the_filtered_positions_and_warns_of_mixed_bases()
+        {
+            Open();
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            Action<Form> save = f =>
+            {
+                f.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                f.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
+            };
+            Select(Plugin.U1.nComboBoxCommand1, "Si-3.27");
+            Show("ST-002");
+            List<string> dialogs = new List<string>();
+            Export("Экспорт в текстовой файл", save, dialogs);
+            string[] lines = System.IO.File.ReadAllLines(path);
+            Assert.Equal("        name: ' ST-002 Si-3.27   ',", lines[1]);
+            Assert.Equal("\tfilter: 'Si',", lines[2]);
+            string text = string.Join("\n", lines);
+            Assert.Contains("\t\t\t\ttype: 'option',\n\t\t\t\topen: 2248,\n\t\t\t\tcode: 'Si C95000 03.27',\n\t\t\t\tqty: '-5'\n\t\t\t},", text);
+            Assert.EndsWith("\t\t\t\ttype: 'futures',\n\t\t\t\topen: 92000,\n\t\t\t\tcode: 'Si-3.27',\n\t\t\t\tqty: '-2'\n\t\t\t}\n\t\t]\n},\n{ updatePeriod : 60000}", text);
+            Assert.Equal(new[] { "Select a File" }, dialogs);
+            Select(Plugin.U1.nComboBoxCommand1, "All");
+            Show("ST-002");
+            path += ".2";
+            Export("Экспорт в текстовой файл", save, dialogs);
+            Assert.Equal("В портфеле разные базисные активы!", dialogs.Last());
+        }
+
+        [Fact]
+        public void Excel_export_writes_headers_and_positions()
+        {
+            Open();
+            Show("ST-002");
+            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+            string current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try { Export("Экспорт в Excel"); }
+            finally { Environment.CurrentDirectory = current; }
+            using (var stream = System.IO.File.OpenRead(System.IO.Path.Combine(folder, "Общий портфель опционов.xls")))
+            {
+                var sheet = new NPOI.HSSF.UserModel.HSSFWorkbook(stream).GetSheet("Test");
+                Assert.Equal("ST-002", sheet.GetRow(0).GetCell(5).StringCellValue);
+                Assert.Equal(new[] { "Б.А.", "Инструмент", "Направление", "Тип", "Страйк", "Кол-во" }, Enumerable.Range(0, 6).Select(i => sheet.GetRow(2).GetCell(i).StringCellValue));
+                var row = Enumerable.Range(5, sheet.LastRowNum - 4).Select(sheet.GetRow).Single(r => r.GetCell(1).StringCellValue == "Si-3.27M180327CA95000");
+                Assert.Equal(new[] { "Si-3.27_FT", "short", "CA", "95000", "-5" }, new[] { 0, 2, 3, 4, 5 }.Select(i => row.GetCell(i).StringCellValue));
+            }
+        }
+
         private System.Drawing.Color CellColor(string column, int row)
         {
             DataGridView grid = Host.Grid(_plugin);

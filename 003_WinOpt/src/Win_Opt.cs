@@ -188,6 +188,9 @@ namespace Win_Opt
             bool b_connect = ((IMatrixConnector)Program.DataManager).Connected;
             U1 = new UserControl1();
             AddToolBar(U1.nToolbar1);
+            // Own IV: one Form8 at a time; its Dispose clears bF8.
+            U1.nCommand3.Click += delegate { if (!bF8) { bF8 = true; new Form8().Show(); } };
+            DoubleClick += ShowMenu;
             
 
             // The grid has a fixed 400 rows, so positions past the 400th after filtering are not
