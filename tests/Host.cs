@@ -57,6 +57,11 @@ namespace Tests
             return (T)type.GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
         }
 
+        public static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+        }
+
         public static void Tick(Form table) { Call(table, "OnTimer"); }
 
         public static DataGridView Grid(Form table) { return table.Controls.OfType<DataGridView>().First(); }

@@ -261,10 +261,12 @@ namespace Tests
             Assert.True(trade.IsDisposed);
         }
 
+        /// <summary>Runs a context-menu command of the table as its menu item would.</summary>
         private void Export(string command, Action<Form> answer = null, List<string> dialogs = null)
         {
-            ToolStripItem item = Host.Grid(_plugin).ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == command);
-            List<string> texts = Host.Dialogs(item.PerformClick, answer);
+            Assert.Contains(command, Host.Grid(_plugin).ContextMenu.MenuItems.Cast<MenuItem>().Select(i => i.Text));
+            NCommand handler = new[] { "handler4", "handler5" }.Select(f => Host.Field<NCommand>(_plugin, f)).Single(c => c.Properties.Text == command);
+            List<string> texts = Host.Dialogs(handler.PerformClick, answer);
             dialogs?.AddRange(texts);
         }
 

@@ -116,7 +116,7 @@ namespace Nevron.UI.WinForm.Controls
 
     public class NDockingToolbar : ToolStrip
     {
-        public NDockingToolbar() { LayoutStyle = ToolStripLayoutStyle.Flow; }
+        public NDockingToolbar() { LayoutStyle = ToolStripLayoutStyle.Flow; CanOverflow = false; }
 
         public NPalette Palette { get; } = new NPalette();
 

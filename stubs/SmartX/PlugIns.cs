@@ -60,7 +60,7 @@ namespace SmartX.Controls.TableControl
     public abstract class TableControl<T> : Form, ITemplateTable where T : class
     {
         private readonly DataGridView _grid;
-        private readonly ContextMenuStrip _menu = new ContextMenuStrip();
+        private readonly ContextMenu _menu = new ContextMenu();
         private readonly Timer _timer = new Timer { Interval = 1000 };
         private readonly List<T> _items = new List<T>();
         private readonly ColumnInfo _columns;
@@ -72,7 +72,7 @@ namespace SmartX.Controls.TableControl
             {
                 Dock = DockStyle.Fill, ReadOnly = true, AllowUserToAddRows = false, AllowUserToDeleteRows = false,
                 RowHeadersVisible = false, SelectionMode = DataGridViewSelectionMode.FullRowSelect,
-                MultiSelect = false, ContextMenuStrip = _menu
+                MultiSelect = false, ContextMenu = _menu
             };
             _columns = CreateColumns();
             foreach (ColumnInfo.ColumnInfoItem item in _columns.Items.Where(i => i.Visible))
@@ -117,10 +117,9 @@ namespace SmartX.Controls.TableControl
 
         protected void AddUserCommand(NCommand command)
         {
-            ToolStripMenuItem item = new ToolStripMenuItem(command.Properties.Text);
-            item.Click += (s, e) => command.PerformClick();
-            command.Disposed += (s, e) => _menu.Items.Remove(item);
-            _menu.Items.Add(item);
+            MenuItem item = new MenuItem(command.Properties.Text, (s, e) => command.PerformClick());
+            command.Disposed += (s, e) => _menu.MenuItems.Remove(item);
+            _menu.MenuItems.Add(item);
         }
 
         protected T GetCurrentSelected()

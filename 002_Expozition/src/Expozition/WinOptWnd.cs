@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using SmartX.PlugIns;
 using Common = SmartX.Common;
 using Program = SmartX.Program;
+using Win_Opt;
 
 
 namespace Expozition

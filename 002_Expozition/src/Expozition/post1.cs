@@ -9,12 +9,12 @@ using System.Collections.Generic;
 using ITINConnection;
 using ITINMatrixConnector;
 using SmartX.Common;
-using WinOptWnd;
 using GemBox.Spreadsheet;
 using Nevron.GraphicsCore;
 
 namespace Expozition
 {
+    using Win_Opt = WinOptWnd.Win_Opt;
     public sealed class Test
 	{
         public String Strategia { get; set; } = null;

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ITINConnection;
+using ITINMatrixConnector;
+using SmartX;
+using Xunit;
+using Window = Expozition.WinOptWnd;
+
+namespace Tests
+{
+    /// <summary>Part 2, the hedge manager, created by the host stand-in with the sample data.</summary>
+    public class ExpozitionTests : IDisposable
+    {
+        private static readonly Type Table = typeof(Window).GetNestedType("Win_Opt", BindingFlags.NonPublic);
+        private static readonly string Settings = (string)typeof(Window).GetField("DATA_PATH", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        private Window _window;
+
+        public ExpozitionTests() { File.Delete(Settings); }
+
+        public void Dispose()
+        {
+            if (_window != null) Host.Dialogs(_window.Dispose);
+            File.Delete(Settings);
+        }
+
+        private Window Open(Action<ITINDataModel.MarketData> change = null)
+        {
+            Host.Connect(change);
+            return _window = Host.Open<Window>();
+        }
+
+        private static Expozition.UserControl2 U2 { get { return Host.Field<Expozition.UserControl2>(Table, "U2"); } }
+        private Form Inner { get { return (Form)typeof(Window).GetField("_tablePlugin", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_window); } }
+
+        private static MyOrder Strategy(long mark)
+        {
+            return new MyOrder { id = 900, mark_order_id = mark, portfolio = "ST-002", security = "Si-3.27_FT", active = true };
+        }
+
+        [Fact]
+        public void Opens_once_with_the_saved_strategies_stopped()
+        {
+            Open();
+            U2.dataTable2.Rows.Add("Хедж Si", "Si-3.27", "ST-002", "0", "-3.2", "2", "0.5", "", "", "", "Запущена");
+            Host.Call(Inner, "SaveSettings", Settings);
+            _window.Dispose();
+            Open();
+            Assert.Equal("Остановлена", U2.dataTable2.Rows.Cast<DataRow>().Single()["Состояние"]);
+            Host.Tick(Inner);
+            Dictionary<string, string> row = Host.Rows(Inner).Single();
+            Assert.Equal(new[] { "Хедж Si", "Si-3.27", "ST-002", "Остановлена", "-3.2", "0", "2", " " },
+                new[] { "Strategia", "B_A", "Instrmt", "Teort_pr", "Types", "CPF", "Strk", "Garb" }.Select(c => row[c]));
+            Assert.Equal(System.Drawing.Color.White.ToArgb(), Host.Grid(Inner).Rows[0].Cells[0].Style.BackColor.ToArgb());
+            Assert.Equal(System.Drawing.Color.WhiteSmoke.ToArgb(), Host.Grid(Inner).Rows[1].Cells[0].Style.BackColor.ToArgb());
+            Assert.Null(Program.Open(typeof(Window)));
+            Assert.True(_window.Visible);
+        }
+
+        [Fact]
+        public void A_bad_settings_file_only_raises_the_alert()
+        {
+            File.WriteAllText(Settings, "<Win_Opt><Params");
+            StringWriter console = new StringWriter();
+            TextWriter stdout = Console.Out;
+            Console.SetOut(console);
+            try { Open(); }
+            finally { Console.SetOut(stdout); }
+            Assert.Contains("Error: Ошибка загрузки настроек меджера рехеджирования", console.ToString());
+            Assert.Empty(U2.dataTable2.Rows);
+        }
+
+        [Fact]
+        public void Connect_pairs_every_future_with_every_portfolio_and_requests_the_portfolios()
+        {
+            Open();
+            Assert.Equal(new[] { "BR-3.27 RF-001", "BR-3.27 ST-002", "RTS-3.27 RF-001", "RTS-3.27 ST-002", "Si-3.27 RF-001", "Si-3.27 ST-002" },
+                U2.dataTable1.Rows.Cast<DataRow>().Select(r => r[0] + " " + r[1]));
+            Assert.Equal(7, Host.Field<Dictionary<string, OpenPos>>(Table, "mOpenPos").Count);
+            Assert.Equal(new long[] { 101, 102 }, Host.Field<Dictionary<long, MyOrder>>(Table, "mMyOrders").Keys.OrderBy(k => k));
+        }
+
+        [Fact]
+        public void Exit_is_refused_only_while_a_strategy_order_exists()
+        {
+            Open(data => data.Orders.Add(Strategy(6000042)));
+            bool exited = true;
+            Assert.Equal(new[] { " На Менеджер рехеджирования запущены стратегии !" }, Host.Dialogs(() => exited = Program.Exit()));
+            Assert.False(exited);
+            Host.Dialogs(_window.Dispose);
+            Open(data => data.Orders.Add(Strategy(7000000)));
+            Assert.True(Program.Exit());
+        }
+
+        [Fact]
+        public void Application_exit_writes_the_settings()
+        {
+            Open();
+            U2.dataTable2.Rows.Add("Хедж RTS", "RTS-3.27", "RF-001");
+            Assert.True(Program.Exit());
+            // What Application.ApplicationExit calls once the host's message loop has ended.
+            Host.Call(_window, "Application_ApplicationExit", null, EventArgs.Empty);
+            string saved = File.ReadAllText(Settings);
+            Assert.Contains("<Params Base_Acyive=\"All\" Date_Expir=\"\" Portf=\"Select a portfolio\" />", saved);
+            Assert.Contains("Хедж RTS", saved);
+        }
+
+        [Fact]
+        public void Closing_hides_and_dispose_cancels_the_strategy_orders()
+        {
+            Open(data => data.Orders.Add(Strategy(6000042)));
+            _window.Close();
+            Assert.False(_window.IsDisposed);
+            Assert.False(_window.Visible);
+            Assert.Equal(new[] { "Запущенные в 'Менеджер рехеджирования' автоматы волатильности остановлены, заявки автоматов сняты" },
+                Host.Dialogs(_window.Dispose));
+            Orders orders = new Orders();
+            Program.DataManager.RequestPortfolio("ST-002", orders);
+            Assert.False(orders.Active(900));
+            Program.DataManager.RequestPortfolio("RF-001", orders);
+            Assert.True(orders.Active(101));
+        }
+    }
+}
