@@ -38,7 +38,7 @@ namespace SmartX
             DataManager.Connect(args[0]);
             Form main = new Form { Text = "SmartX", Size = new Size(320, 120) };
             main.Controls.Add(new Label { Dock = DockStyle.Fill, Text = "Плагины: закройте это окно для выхода" });
-            main.FormClosing += (s, e) => e.Cancel = !Exit();
+            main.FormClosing += (s, e) => { if (e.CloseReason == CloseReason.UserClosing) e.Cancel = !Exit(); };
             main.Show();
             foreach (Type type in FindPlugIns(Application.StartupPath, args.Skip(1).ToArray()))
             {
@@ -46,6 +46,8 @@ namespace SmartX
                 if (plugIn != null) plugIn.Show();
             }
             Application.Run(main);
+            // A plug-in that only hid itself on exit is disposed here.
+            foreach (Form plugIn in PlugIns.ToList()) plugIn.Dispose();
         }
 
         /// <summary>The public concrete plug-in classes in the dlls of a folder, or only the named ones.</summary>
