@@ -75,6 +75,16 @@ namespace Tests
                 .Where(r => r.Values.Any(v => v != "")).ToList();
         }
 
+        /// <summary>Answers a file dialog with a path, as a user typing it and pressing Open or Save.</summary>
+        public static Action<Form> FileAnswer(string path)
+        {
+            return f =>
+            {
+                f.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+                f.Controls.OfType<Button>().First(b => b.Text == "Save" || b.Text == "Open").PerformClick();
+            };
+        }
+
         private static readonly HashSet<Form> Answered = new HashSet<Form>();
 
         /// <summary>Runs an action, closing every modal dialog it opens; returns their texts.</summary>

@@ -275,11 +275,7 @@ namespace Tests
         {
             Open();
             string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".txt");
-            Action<Form> save = f =>
-            {
-                f.Controls.OfType<ComboBox>().First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
-                f.Controls.OfType<Button>().First(b => b.Text == "Save").PerformClick();
-            };
+            Action<Form> save = f => Host.FileAnswer(path)(f);
             Select(Plugin.U1.nComboBoxCommand1, "Si-3.27");
             Show("ST-002");
             List<string> dialogs = new List<string>();

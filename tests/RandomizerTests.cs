@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using ITINConnection;
+using ITINMatrixConnector;
+using Nevron.UI.WinForm.Controls;
+using SmartX;
+using Xunit;
+using Desk = RandomizerN11.Randomizer11;
+
+namespace Tests
+{
+    /// <summary>Part 1, the option desk, created by the host stand-in with the sample data.</summary>
+    public class RandomizerTests : IDisposable
+    {
+        private Desk _desk;
+
+        public void Dispose() { _desk?.Dispose(); }
+
+        private Desk Open(Action<ITINDataModel.MarketData> change = null)
+        {
+            Host.Connect(change);
+            return _desk = Host.Open<Desk>();
+        }
+
+        /// <summary>Chooses a base (its first expiry follows) and ticks twice, so every row is formatted to the chain.</summary>
+        private List<Dictionary<string, string>> Chain(string bas)
+        {
+            Desk.U1.nComboBoxCommand1.HostedControl.Text = bas;
+            Host.Tick(_desk);
+            Host.Tick(_desk);
+            return Host.Rows(_desk);
+        }
+
+        private static void Quote(ITINDataModel.MarketData data, string code, Action<Quote> change)
+        {
+            change(data.Quotes.Single(q => q.security_name == code));
+        }
+
+        private static string Smile(string min, string max)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".vlt");
+            File.WriteAllText(path, "<Volat><start>false</start><name>RTS-3.27M180327</name><betta>-1.5</betta><lambda>2</lambda><samt>25</samt><max>" + max + "</max><min>" + min + "</min></Volat>");
+            return path;
+        }
+
+        private List<string> OwnIV(string path) { return Host.Dialogs(Desk.U1.nCommand3.PerformClick, path == null ? null : Host.FileAnswer(path)); }
+
+        [Fact]
+        public void Connect_lists_the_bases_and_keeps_the_portfolios()
+        {
+            Open();
+            NComboBoxItemCollection bases = Desk.U1.nComboBoxCommand1.Items;
+            Assert.Equal(new[] { "BR-3.27", "RTS-3.27", "Si-3.27" }, Enumerable.Range(0, bases.Count).Select(i => bases[i].ToString()));
+            Assert.Equal(7, Host.Field<Dictionary<string, OpenPos>>(typeof(Desk), "mOpenPos").Count);
+            Assert.Equal(new long[] { 101, 102 }, Host.Field<Dictionary<long, MyOrder>>(typeof(Desk), "mMyOrders").Keys.OrderBy(k => k));
+        }
+
+        [Fact]
+        public void Choosing_a_base_builds_its_chain_with_model_prices_and_intrinsic_and_time_value()
+        {
+            Open(data =>
+            {
+                Quote(data, "RI130000C7", q => q.offer_price = 0);
+                Quote(data, "RI110000P7", q => q.offer_price = 0);
+            });
+            List<Dictionary<string, string>> rows = Chain("RTS-3.27");
+            Assert.Equal("M180327", Desk.U1.nComboBoxCommand2.ControlText);
+            Assert.Equal("120000", Desk.U1.nCommand7.Properties.Text);
+            Assert.Equal(new[] { "110000", "120000", "130000" }, rows.Select(r => r["Strike"]));
+            Assert.Equal(new[] { "RI110000C7", "RI110000P7" }, new[] { Desk.U1.dataTable1.Rows[0][1], Desk.U1.dataTable2.Rows[0][1] });
+            Assert.NotEmpty(Program.DataManager.QuoteSubscribers("RTS-3.27_FT"));
+            Assert.NotEmpty(Program.DataManager.QuoteSubscribers("RI130000P7"));
+            // A missing call price is modelled only below the futures price, a missing put price only above it.
+            double T = ((new DateTime(2027, 3, 18, 18, 45, 0) - DateTime.Now).TotalDays + 19.0 / 24) / 365;
+            Dictionary<string, string> low = rows[0], high = rows[2];
+            Assert.InRange(double.Parse(low["Teor_Call"]), Black.Call(0.3267, T, 110000, 120000) - 1, Black.Call(0.3267, T, 110000, 120000) + 1);
+            Assert.Equal("0", low["Teor_Put"]);
+            Assert.Equal("0", high["Teor_Call"]);
+            Assert.InRange(double.Parse(high["Teor_Put"]), 10000, 20000);
+            // Intrinsic value from the futures price; time value is the rest of the model price.
+            Assert.Equal(new[] { "10000", "0" }, new[] { low["In_Call"], low["In_Put"] });
+            Assert.Equal(new[] { "0", "10000" }, new[] { high["In_Call"], high["In_Put"] });
+            Assert.Equal(double.Parse(low["Teor_Call"]) - 10000, double.Parse(low["Tm_Call"]));
+            Assert.Equal(double.Parse(high["Teor_Put"]) - 10000, double.Parse(high["Tm_Put"]));
+            Assert.Equal("0", low["Tm_Put"]);
+        }
+
+        [Fact]
+        public void A_fractional_step_pads_strikes_and_prices_and_volatility_is_truncated()
+        {
+            Open(data => Quote(data, "BR70C7", q => { q.bid = 3.5; q.ask = 4; q.yield = 36.4789; }));
+            Dictionary<string, string> row = Chain("BR-3.27")[0];
+            Assert.Equal(new[] { "70.0", "3.50", "4.00", "36.47" }, new[] { row["Strike"], row["Bid_Call"], row["Ask_Call"], row["Volat"] });
+            Assert.Equal("72.5", Host.Rows(_desk)[1]["Strike"]);
+        }
+
+        [Fact]
+        public void Quotes_refresh_the_rows()
+        {
+            Open();
+            Chain("Si-3.27");
+            foreach (IQuotesSubscriber subscriber in Program.DataManager.QuoteSubscribers("Si95000C7"))
+                subscriber.QuoteUpdate(new Quote { security_name = "Si95000C7", bid = 2000, ask = 2100, open_int = 777, offer_price = 2050, yield = 20 });
+            Host.Tick(_desk);
+            Dictionary<string, string> row = Host.Rows(_desk)[1];
+            Assert.Equal(new[] { "2000", "2100", "777", "2050", "20.00" }, new[] { row["Bid_Call"], row["Ask_Call"], row["CALL_OI"], row["Teor_Call"], row["Volat"] });
+        }
+
+        [Fact]
+        public void Own_iv_switches_the_model_to_the_smile_and_back()
+        {
+            Open();
+            Chain("RTS-3.27");
+            OwnIV(Path.Combine(Host.Folder, "RTS-3.27M180327.vlt"));
+            Host.Tick(_desk);
+            // At the money the smile gives its mean volatility, 25.
+            Dictionary<string, string> atm = Host.Rows(_desk)[1];
+            double T = ((new DateTime(2027, 3, 18, 18, 45, 0) - DateTime.Now).TotalDays + 19.0 / 24) / 365;
+            Assert.Equal("25.00", atm["Volat"]);
+            Assert.InRange(double.Parse(atm["Teor_Call"]), Black.Call(0.25, T, 120000, 120000) - 1, Black.Call(0.25, T, 120000, 120000) + 1);
+            Assert.Empty(OwnIV(null));
+            Host.Tick(_desk);
+            Assert.Equal("31.00", Host.Rows(_desk)[1]["Volat"]);
+        }
+
+        [Fact]
+        public void The_smile_is_clamped_to_its_min_and_max()
+        {
+            Open();
+            Chain("RTS-3.27");
+            OwnIV(Smile("10", "22"));
+            Host.Tick(_desk);
+            Assert.Equal("22.00", Host.Rows(_desk)[1]["Volat"]);
+            OwnIV(null);
+            OwnIV(Smile("30", "60"));
+            Host.Tick(_desk);
+            Assert.Equal("30.00", Host.Rows(_desk)[1]["Volat"]);
+            OwnIV(null);
+        }
+
+        [Fact]
+        public void Dispose_unsubscribes_the_chain()
+        {
+            Open();
+            Chain("Si-3.27");
+            _desk.Dispose();
+            Assert.Empty(Program.DataManager.QuoteSubscribers("Si95000C7"));
+            Assert.Empty(Program.DataManager.QuoteSubscribers("Si-3.27_FT"));
+        }
+
+        [Fact]
+        public void Portfolio_listener_keeps_active_option_and_futures_orders_and_open_positions()
+        {
+            Open();
+            Dictionary<long, MyOrder> orders = Host.Field<Dictionary<long, MyOrder>>(typeof(Desk), "mMyOrders");
+            Dictionary<string, OpenPos> positions = Host.Field<Dictionary<string, OpenPos>>(typeof(Desk), "mOpenPos");
+            IPortfolioListener listener = new RandomizerN11.portf();
+            listener.SetMyOrders(new[] { new MyOrder { id = 1, security = "Si-3.27_FT", active = true }, new MyOrder { id = 2, security = "SBER", active = true }, new MyOrder { id = 101, security = "RI130000C7" } });
+            Assert.Equal(new long[] { 1, 102 }, orders.Keys.OrderBy(k => k));
+            listener.SetOpenPos(new[] { new OpenPos { security = "SBER", portfolio = "X", amount = 5 }, new OpenPos { security = "RI120000C7", portfolio = "RF-001", amount = 0 } });
+            Assert.False(positions.ContainsKey("SBERX"));
+            Assert.False(positions.ContainsKey("RI120000C7RF-001"));
+        }
+
+        [Fact]
+        public void Book_snapshots_fill_both_books()
+        {
+            Open();
+            Desk.U1.dataTable19.Rows.Add("Other");
+            Desk.U1.dataTable19.Rows.Add("Si95000C7");
+            Desk.U1.dataTable18.Rows.Add("Si95000C7");
+            ((IBidAskSubscriber)new RandomizerN11.BidAsk()).updateBidask(new BidaskSnapshot
+            {
+                security = "Si95000C7",
+                snapshot = { new BidAsk { price = 1900, volume = 3, type = BidAskType.BID }, new BidAsk { price = 1950, volume = 5, type = BidAskType.ASK } }
+            });
+            double[,,] bid = Host.Field<double[,,]>(typeof(Desk), "dBid");
+            double[,,] ask = Host.Field<double[,,]>(typeof(Desk), "dAsk");
+            Assert.Equal(new[] { 1900.0, 3, 1950, 5 }, new[] { bid[1, 0, 0], bid[1, 0, 1], ask[1, 0, 0], ask[1, 0, 1] });
+            Assert.Equal(new[] { 1900.0, 3, 1950, 5 }, new[] { bid[220, 0, 0], bid[220, 0, 1], ask[220, 0, 0], ask[220, 0, 1] });
+            Assert.Equal(0, bid[0, 0, 0]);
+        }
+    }
+}
