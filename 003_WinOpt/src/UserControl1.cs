@@ -17,19 +17,19 @@ namespace Win_Opt
         /// </summary>
         private static readonly string[] ChainColumns = { "Тикер", "Код", "Страйк", "Bid", "Ask", "OI", "Теор", "Волат", "Шаг цены", "Base_act", "Тип", "Экспирация" };
 
-        public NDockingToolbar nToolbar1;
-        public NCommand nCommand1;
-        public NCommand nCommand2;
-        public NCommand nCommand3;
-        public NCommand nCommand4;
-        public NCommand nCommand5;
-        public NCommand nCommand8;
-        public NComboBoxCommand nComboBoxCommand1;
-        public NComboBoxCommand nComboBoxCommand2;
-        public NComboBoxCommand nComboBoxCommand3;
-        public NComboBoxCommand nComboBoxCommand4;
-        public NComboBoxCommand nComboBoxCommand5;
-        public Timer timer1;
+        public NDockingToolbar nToolbar1 = new NDockingToolbar();
+        public NCommand nCommand1 = new NCommand();
+        public NCommand nCommand2 = new NCommand();
+        public NCommand nCommand3 = new NCommand();
+        public NCommand nCommand4 = new NCommand();
+        public NCommand nCommand5 = new NCommand();
+        public NCommand nCommand8 = new NCommand();
+        public NComboBoxCommand nComboBoxCommand1 = new NComboBoxCommand();
+        public NComboBoxCommand nComboBoxCommand2 = new NComboBoxCommand();
+        public NComboBoxCommand nComboBoxCommand3 = new NComboBoxCommand();
+        public NComboBoxCommand nComboBoxCommand4 = new NComboBoxCommand();
+        public NComboBoxCommand nComboBoxCommand5 = new NComboBoxCommand();
+        public Timer timer1 = new Timer();
 
         public DataTable dataTable1 = ChainTable("dataTable1");
         public DataTable dataTable2 = ChainTable("dataTable2");
@@ -47,31 +47,9 @@ namespace Win_Opt
 
         public UserControl1()
         {
-            nToolbar1 = new NDockingToolbar();
-            nCommand1 = new NCommand();
-            nCommand2 = new NCommand();
-            nCommand3 = new NCommand();
-            nCommand4 = new NCommand();
-            nCommand5 = new NCommand();
-            nCommand8 = new NCommand();
-            nComboBoxCommand1 = new NComboBoxCommand();
-            nComboBoxCommand2 = new NComboBoxCommand();
-            nComboBoxCommand3 = new NComboBoxCommand();
-            nComboBoxCommand4 = new NComboBoxCommand();
-            nComboBoxCommand5 = new NComboBoxCommand();
-            timer1 = new Timer();
-
-            nToolbar1.AddCommand(nCommand1);
-            nToolbar1.AddCommand(nComboBoxCommand1);
-            nToolbar1.AddCommand(nCommand8);
-            nToolbar1.AddCommand(nComboBoxCommand2);
-            nToolbar1.AddCommand(nCommand2);
-            nToolbar1.AddCommand(nComboBoxCommand3);
-            nToolbar1.AddCommand(nCommand4);
-            nToolbar1.AddCommand(nComboBoxCommand4);
-            nToolbar1.AddCommand(nCommand5);
-            nToolbar1.AddCommand(nComboBoxCommand5);
-            nToolbar1.AddCommand(nCommand3);
+            foreach (NCommand command in new[] { nCommand1, nComboBoxCommand1, nCommand8, nComboBoxCommand2, nCommand2, nComboBoxCommand3,
+                nCommand4, nComboBoxCommand4, nCommand5, nComboBoxCommand5, nCommand3 })
+                nToolbar1.AddCommand(command);
             Controls.Add(nToolbar1);
         }
 
