@@ -124,5 +124,43 @@ namespace Tests
             Program.DataManager.RequestPortfolio("RF-001", orders);
             Assert.True(orders.Active(101));
         }
+
+        [Fact]
+        public void Portfolio_listener_keeps_active_option_and_futures_orders_and_open_positions()
+        {
+            Open();
+            Dictionary<long, MyOrder> orders = Host.Field<Dictionary<long, MyOrder>>(Table, "mMyOrders");
+            Dictionary<string, OpenPos> positions = Host.Field<Dictionary<string, OpenPos>>(Table, "mOpenPos");
+            IPortfolioListener listener = new Expozition.portf();
+            listener.SetMyOrders(new[] { Strategy(6000001), new MyOrder { id = 2, security = "SBER", active = true }, new MyOrder { id = 101 } });
+            Assert.Equal(new long[] { 102, 900 }, orders.Keys.OrderBy(k => k));
+            listener.SetOpenPos(new[]
+            {
+                new OpenPos { security = "SBER", portfolio = "X", amount = 5 },
+                new OpenPos { security = "Si95000C7", portfolio = "ST-002", amount = 0 },
+                new OpenPos { security = "UNKNOWN", portfolio = "X", amount = 0 },
+            });
+            Assert.False(positions.ContainsKey("SBERX"));
+            Assert.False(positions.ContainsKey("Si95000C7ST-002"));
+            Assert.Equal(6, positions.Count);
+        }
+
+        [Fact]
+        public void Book_snapshot_is_stored_for_a_listed_security()
+        {
+            Open();
+            Win_Opt.UserControl1 u1 = Host.Field<Win_Opt.UserControl1>(Table, "U1");
+            u1.dataTable4.Rows.Add("Other");
+            u1.dataTable4.Rows.Add("Si95000C7");
+            ((IBidAskSubscriber)new Expozition.BidAsk()).updateBidask(new BidaskSnapshot
+            {
+                security = "Si95000C7",
+                snapshot = { new BidAsk { price = 1900, volume = 3, type = BidAskType.BID }, new BidAsk { price = 1950, volume = 5, type = BidAskType.ASK } }
+            });
+            double[,,] bid = Host.Field<double[,,]>(Table, "dBid");
+            double[,,] ask = Host.Field<double[,,]>(Table, "dAsk");
+            Assert.Equal(new[] { 1900.0, 3, 1950, 5 }, new[] { bid[1, 0, 0], bid[1, 0, 1], ask[1, 0, 0], ask[1, 0, 1] });
+            Assert.Equal(0, bid[0, 0, 0]);
+        }
     }
 }

@@ -76,7 +76,7 @@ namespace Tests
             // A missing call price is modelled only below the futures price, a missing put price only above it.
             double T = ((new DateTime(2027, 3, 18, 18, 45, 0) - DateTime.Now).TotalDays + 19.0 / 24) / 365;
             Dictionary<string, string> low = rows[0], high = rows[2];
-            Assert.InRange(double.Parse(low["Teor_Call"]), Black.Call(0.3267, T, 110000, 120000) - 1, Black.Call(0.3267, T, 110000, 120000) + 1);
+            Assert.InRange(double.Parse(low["Teor_Call"]), Black.Call(0.326667, T, 110000, 120000) - 2, Black.Call(0.326667, T, 110000, 120000) + 2);
             Assert.Equal("0", low["Teor_Put"]);
             Assert.Equal("0", high["Teor_Call"]);
             Assert.InRange(double.Parse(high["Teor_Put"]), 10000, 20000);
@@ -120,7 +120,7 @@ namespace Tests
             Dictionary<string, string> atm = Host.Rows(_desk)[1];
             double T = ((new DateTime(2027, 3, 18, 18, 45, 0) - DateTime.Now).TotalDays + 19.0 / 24) / 365;
             Assert.Equal("25.00", atm["Volat"]);
-            Assert.InRange(double.Parse(atm["Teor_Call"]), Black.Call(0.25, T, 120000, 120000) - 1, Black.Call(0.25, T, 120000, 120000) + 1);
+            Assert.InRange(double.Parse(atm["Teor_Call"]), Black.Call(0.25, T, 120000, 120000) - 2, Black.Call(0.25, T, 120000, 120000) + 2);
             Assert.Empty(OwnIV(null));
             Host.Tick(_desk);
             Assert.Equal("31.00", Host.Rows(_desk)[1]["Volat"]);

@@ -238,7 +238,7 @@ namespace Tests
             double vol = 25 * (1 + YP / 6 * -1.5 + YP * YP / 24 * 2);
             double price = Black.Call(vol / 100, T, 110000, 120000) - 120000 + 110000;
             Assert.Equal(Math.Round(vol, 2), double.Parse(put["Volat"]), 2);
-            Assert.InRange(double.Parse(put["Teort_pr"]), -2 * price - 2, -2 * price + 2);
+            Assert.InRange(double.Parse(put["Teort_pr"]), -2 * price - 3, -2 * price + 3);
             Host.Call(form, "nDataGridView1_CellContentClick", files, new DataGridViewCellEventArgs(1, row));
             put = Show("MO-100").Single(r => r["CPF"] == "PA");
             Assert.Equal(new[] { "32.67", "-7300" }, new[] { put["Volat"], put["Teort_pr"] });

@@ -17,7 +17,7 @@ namespace ITINConnection
     public class Security
     {
         /// <summary>Normal and SEC_TRADING are two names of the same status.</summary>
-        public enum SecurityStatus { Normal = 0, SEC_TRADING = 0, Halted = 1 }
+        public enum SecurityStatus { Normal = 0, SEC_TRADING = 0 }
 
         public string code;
         public string tiker;
