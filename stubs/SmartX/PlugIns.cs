@@ -159,7 +159,7 @@ namespace SmartX.Controls.TableControl
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && !IsDisposed)
             {
                 _timer.Stop();
                 OnDispose();
