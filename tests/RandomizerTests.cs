@@ -65,8 +65,12 @@ namespace Tests
             {
                 Quote(data, "RI130000C7", q => q.offer_price = 0);
                 Quote(data, "RI110000P7", q => q.offer_price = 0);
+                data.Securities.Add(new Security { code = "RI120000C9", tiker = "RTS-3.27M170627CA120000", security_type = "OPTM", maturity = new DateTime(2027, 6, 17), strike = 120000, step = 10 });
             });
             List<Dictionary<string, string>> rows = Chain("RTS-3.27");
+            // Expiries are listed by maturity, so the nearest is chosen first.
+            NComboBoxItemCollection expiries = Desk.U1.nComboBoxCommand2.Items;
+            Assert.Equal(new[] { "M180327", "M170627" }, Enumerable.Range(0, expiries.Count).Select(i => expiries[i].ToString()));
             Assert.Equal("M180327", Desk.U1.nComboBoxCommand2.ControlText);
             Assert.Equal("120000", Desk.U1.nCommand7.Properties.Text);
             Assert.Equal(new[] { "110000", "120000", "130000" }, rows.Select(r => r["Strike"]));
@@ -98,10 +102,33 @@ namespace Tests
         }
 
         [Fact]
-        public void Quotes_refresh_the_rows()
+        public void Greeks_are_the_finite_differences_of_the_model()
         {
             Open();
-            Chain("Si-3.27");
+            Dictionary<string, string> atm = Chain("RTS-3.27")[1];
+            double T = ((new DateTime(2027, 3, 18, 18, 45, 0) - DateTime.Now).TotalDays + 19.0 / 24) / 365;
+            double price = Black.Call(0.31, T, 120000, 120000), up = Black.Call(0.31, T, 120000, 120001);
+            Action<double, string, double> near = (expected, actual, tolerance) => Assert.InRange(double.Parse(actual), expected - tolerance, expected + tolerance);
+            near(up - price, atm["Delta_Call"], 0.0002);
+            near(up - price - 1, atm["Delta_Put"], 0.0002);
+            foreach (string side in new[] { "Call", "Put" })
+            {
+                near(up - 2 * price + Black.Call(0.31, T, 120000, 119999), atm["Gamma_" + side], 0.000002);
+                near(Black.Call(0.32, T, 120000, 120000) - price, atm["Vega_" + side], 0.02);
+                near(Black.Call(0.31, T - 1.0 / 365, 120000, 120000) - price, atm["Teta_" + side], 0.02);
+            }
+        }
+
+        [Fact]
+        public void Another_base_with_the_same_expiry_shows_its_own_chain_and_quotes_refresh_it()
+        {
+            Open(data => data.Quotes.RemoveAll(q => q.security_name == "Si90000P7"));
+            Chain("RTS-3.27");
+            List<Dictionary<string, string>> rows = Chain("Si-3.27");
+            Assert.Equal("92000", Desk.U1.nCommand7.Properties.Text);
+            Assert.Equal(new[] { "90000", "95000", "100000" }, rows.Select(r => r["Strike"]));
+            // The put without a quote keeps nothing of the previous chain.
+            Assert.Equal(new[] { "", "", "", "" }, new[] { rows[0]["Bid_Put"], rows[0]["Ask_Put"], rows[0]["PUT_OI"], rows[0]["Teor_Put"] });
             foreach (IQuotesSubscriber subscriber in Program.DataManager.QuoteSubscribers("Si95000C7"))
                 subscriber.QuoteUpdate(new Quote { security_name = "Si95000C7", bid = 2000, ask = 2100, open_int = 777, offer_price = 2050, yield = 20 });
             Host.Tick(_desk);
@@ -121,6 +148,9 @@ namespace Tests
             double T = ((new DateTime(2027, 3, 18, 18, 45, 0) - DateTime.Now).TotalDays + 19.0 / 24) / 365;
             Assert.Equal("25.00", atm["Volat"]);
             Assert.InRange(double.Parse(atm["Teor_Call"]), Black.Call(0.25, T, 120000, 120000) - 2, Black.Call(0.25, T, 120000, 120000) + 2);
+            // Another base and back: the smile prices the chain at its own futures price again.
+            Chain("BR-3.27");
+            Assert.Equal(new[] { "25.00", atm["Teor_Call"] }, new[] { Chain("RTS-3.27")[1]["Volat"], Host.Rows(_desk)[1]["Teor_Call"] });
             Assert.Empty(OwnIV(null));
             Host.Tick(_desk);
             Assert.Equal("31.00", Host.Rows(_desk)[1]["Volat"]);

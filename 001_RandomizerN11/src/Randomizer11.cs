@@ -125,16 +125,45 @@ namespace RandomizerN11
             return new CellItem { Value = typeof(Pair).GetProperty(column).GetValue(item), BackColor = color };
         }
 
-        /// <summary>The futures price shown on the toolbar, then every chain row, each tick.</summary>
+        /// <summary>The futures price shown on the toolbar, then the greeks and every chain row, each tick.</summary>
         protected override void OnTimer()
+        {
+            double F = ShowFuture();
+            Greeks(F);
+            for (int i = 0; i < m_Items.Count; i++)
+                m_Items[i].Update(i, F, i);
+            RefreshItems(true);
+        }
+
+        /// <summary>Puts the base future's last price on the toolbar, where post and Pair read it.</summary>
+        private double ShowFuture()
         {
             double F = 0;
             foreach (DataRow row in U1.dataTable3.Rows)
                 if (row["Last"].ToString() != "") F = Convert.ToDouble(row["Last"]);
             U1.nCommand7.Properties.Text = F.ToString();
-            for (int i = 0; i < m_Items.Count; i++)
-                m_Items[i].Update(i, F, i);
-            RefreshItems(true);
+            return F;
+        }
+
+        /// <summary>
+        /// Delta, gamma, vega (one volatility point) and theta (one day) of each chain row with a
+        /// volatility, by finite differences of RIHT; the put's delta is the call's less 1.
+        /// </summary>
+        private void Greeks(double F)
+        {
+            for (int i = 0; i < U1.VdataTable1.Rows.Count && i < U1.VdataTable2.Rows.Count; i++)
+            {
+                DataRow call = U1.VdataTable1.Rows[i], put = U1.VdataTable2.Rows[i];
+                if (call[7].ToString() == "") continue;
+                double v = Convert.ToDouble(call[7]) / 100, E = Convert.ToDouble(call[2]);
+                double days = r1.Tdays(Program.DataManager.GetSymbol(call[1].ToString()).maturity), T = days / 365;
+                double price = r1.RIHT(v, T, E, F), up = r1.RIHT(v, T, E, F + 1);
+                call["Delta"] = (up - price).ToString("0.####");
+                put["Delta"] = (up - price - 1).ToString("0.####");
+                call["Gamma"] = put["Gamma"] = (up - 2 * price + r1.RIHT(v, T, E, F - 1)).ToString("0.######");
+                call["Vega"] = put["Vega"] = (r1.RIHT(v + 0.01, T, E, F) - price).ToString("0.##");
+                call["Teta"] = put["Teta"] = (r1.RIHT(v, Math.Max(days - 1, 0) / 365, E, F) - price).ToString("0.##");
+            }
         }
 
         /// <summary>Lists the futures with live options, and requests the accounts' portfolios.</summary>
@@ -162,26 +191,31 @@ namespace RandomizerN11
                 && s.tiker.StartsWith(prefix) && (s.maturity - DateTime.Now).Days > -1);
         }
 
-        /// <summary>Lists the base's expiries: the seven characters after the base ("M" or "_" and the date).</summary>
+        /// <summary>Lists the base's expiries, nearest first: the seven characters after the base ("M" or "_" and the date).</summary>
         private void BaseChanged(object sender, EventArgs e)
         {
             string bas = U1.nComboBoxCommand1.ControlText;
             U1.nComboBoxCommand2.Items.Clear();
-            foreach (string expiry in Options(bas).Select(s => s.tiker.Substring(bas.Length, 7)).Distinct().OrderBy(x => x))
+            string expiryShown = U1.nComboBoxCommand2.ControlText;
+            foreach (string expiry in Options(bas).OrderBy(s => s.maturity).Select(s => s.tiker.Substring(bas.Length, 7)).Distinct())
                 U1.nComboBoxCommand2.Items.Add(expiry);
             ((Nevron.UI.WinForm.Controls.NComboBox)U1.nComboBoxCommand2.HostedControl).SelectedIndex = 0;
+            // The same expiry text raises no TextChanged: the new base's chain is built here.
+            if (U1.nComboBoxCommand2.ControlText == expiryShown) BuildChain();
         }
 
         /// <summary>
         /// Builds the chain of the chosen base and expiry: row i of dataTable1 is the call and row i of
         /// dataTable2 the put of the i-th strike, VdataTable1/2 the same rows for the quotes; then the
-        /// base future and every option are subscribed.
+        /// base future and every option are subscribed. The rows of the previous chain are blanked first.
         /// </summary>
         private void BuildChain()
         {
             Subscribe(false);
             foreach (DataTable table in new[] { U1.dataTable1, U1.dataTable2, U1.VdataTable1, U1.VdataTable2, U1.dataTable3 })
                 table.Clear();
+            for (int i = 0; i < m_Items.Count; i++)
+                m_Items[i].Update(i, 0, -1);
             string bas = U1.nComboBoxCommand1.ControlText;
             List<Security> options = Options(bas + U1.nComboBoxCommand2.ControlText).ToList();
             foreach (double strike in options.Select(s => s.strike).Distinct().OrderBy(k => k))
@@ -207,7 +241,10 @@ namespace RandomizerN11
             visible.Rows.Add(row);
         }
 
-        /// <summary>Subscribes (or unsubscribes) the base future and every option of the chain.</summary>
+        /// <summary>
+        /// Subscribes (or unsubscribes) the base future and every option of the chain; the future comes
+        /// first and its price is put on the toolbar before the options' quotes are priced with it.
+        /// </summary>
         private void Subscribe(bool on)
         {
             IEnumerable<string> codes = U1.dataTable3.Rows.Cast<DataRow>().Select(r => r[1] + "_FT")
@@ -216,6 +253,7 @@ namespace RandomizerN11
             {
                 Program.DataManager.UnsubscribeQuotes("RTS_FUT", code, r1);
                 if (on) Program.DataManager.SubscribeQuotes("RTS_FUT", code, r1);
+                if (on && code.EndsWith("_FT")) ShowFuture();
             }
         }
 
