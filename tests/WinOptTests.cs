@@ -246,17 +246,34 @@ namespace Tests
             Assert.False(Host.Field<bool>(typeof(Plugin), "bF8"));
         }
 
-        [Fact]
-        public void Double_click_opens_the_trade_window_of_the_row_and_dispose_closes_it()
+        /// <summary>Double-clicks the shown row of an instrument; returns the trade window it opens.</summary>
+        private Win_Opt.Form1 Trade(string instrument)
         {
-            Open();
-            List<Dictionary<string, string>> rows = Show("ST-002");
-            int index = rows.FindIndex(r => r["Instrmt"] == "Si-3.27M180327CA95000");
+            int index = Host.Rows(_plugin).FindIndex(r => r["Instrmt"] == instrument);
             DataGridView grid = Host.Grid(_plugin);
             grid.CurrentCell = grid[0, index];
             Host.Call(grid, "OnCellDoubleClick", new DataGridViewCellEventArgs(0, index));
-            Win_Opt.Form1 trade = Application.OpenForms.OfType<Win_Opt.Form1>().Single();
+            return Application.OpenForms.OfType<Win_Opt.Form1>().Last();
+        }
+
+        [Fact]
+        public void Double_click_opens_the_trade_window_of_the_row_and_dispose_closes_it()
+        {
+            Open(data =>
+            {
+                data.Securities.Add(new Security { code = "MX2800C7", tiker = "MIX-3.27M180327CA2800", short_name = "MIX C2800 03.27", security_type = "OPTM", maturity = new DateTime(2027, 3, 18, 18, 45, 0), strike = 2800, step = 1 });
+                data.Positions.Add(new OpenPos { security = "MX2800C7", portfolio = "ST-002", type = "LONG", amount = 1, price = 50 });
+            });
+            Show("ST-002");
+            Win_Opt.Form1 trade = Trade("Si-3.27M180327CA95000");
             Assert.Equal("Базовый актив: Si-3.27\nЭкспирация: M180327\nТип: Call\nСтрайк: 95000", trade.Controls[0].Text);
+            // A base holding an "M" stays whole; a future shows no type or strike.
+            Assert.Equal("Базовый актив: MIX-3.27\nЭкспирация: M180327\nТип: Call\nСтрайк: 2800", Trade("MIX-3.27M180327CA2800").Controls[0].Text);
+            Assert.Equal("Базовый актив: All\nЭкспирация: ", Trade("Si-3.27_FT").Controls[0].Text);
+            // Under the type filter the window shows the row that was clicked.
+            Select(Plugin.U1.nComboBoxCommand5, "PA");
+            Show("ST-002");
+            Assert.Equal("Базовый актив: Si-3.27\nЭкспирация: M180327\nТип: Put\nСтрайк: 100000", Trade("Si-3.27M180327PA100000").Controls[0].Text);
             _plugin.Dispose();
             Assert.True(trade.IsDisposed);
         }
@@ -295,9 +312,10 @@ namespace Tests
         }
 
         [Fact]
-        public void Excel_export_writes_headers_and_positions()
+        public void Excel_export_writes_headers_and_the_rows_on_screen()
         {
             Open();
+            Select(Plugin.U1.nComboBoxCommand1, "Si-3.27");
             Show("ST-002");
             string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
             string current = Environment.CurrentDirectory;
@@ -309,7 +327,9 @@ namespace Tests
                 var sheet = new NPOI.HSSF.UserModel.HSSFWorkbook(stream).GetSheet("Test");
                 Assert.Equal("ST-002", sheet.GetRow(0).GetCell(5).StringCellValue);
                 Assert.Equal(new[] { "Б.А.", "Инструмент", "Направление", "Тип", "Страйк", "Кол-во" }, Enumerable.Range(0, 6).Select(i => sheet.GetRow(2).GetCell(i).StringCellValue));
-                var row = Enumerable.Range(5, sheet.LastRowNum - 4).Select(sheet.GetRow).Single(r => r.GetCell(1).StringCellValue == "Si-3.27M180327CA95000");
+                var rows = Enumerable.Range(5, sheet.LastRowNum - 4).Select(sheet.GetRow).ToList();
+                Assert.Equal(Host.Rows(_plugin).Select(r => r["Instrmt"]), rows.Select(r => r.GetCell(1).StringCellValue));
+                var row = rows.Single(r => r.GetCell(1).StringCellValue == "Si-3.27M180327CA95000");
                 Assert.Equal(new[] { "Si-3.27_FT", "short", "CA", "95000", "-5" }, new[] { 0, 2, 3, 4, 5 }.Select(i => row.GetCell(i).StringCellValue));
             }
         }

@@ -6,7 +6,7 @@ namespace Win_Opt
 {
     /// <summary>
     /// Trade window for the position chosen in the portfolio: shows the base asset, expiry, call or
-    /// put and strike that Win_Opt.ShowMenu set.
+    /// put and strike (an option's only) that Win_Opt.ShowMenu set.
     /// </summary>
     public class Form1 : Form
     {
@@ -16,8 +16,9 @@ namespace Win_Opt
         {
             InitializeComponent();
             string type = Win_Opt.Active_Call ? "Call" : "Put";
-            label1.Text = "Базовый актив: " + Win_Opt.Bas_active + "\nЭкспирация: " + Win_Opt.Expir_date_Bas_active
-                + "\nТип: " + type + "\nСтрайк: " + Win_Opt.Active_Strike;
+            label1.Text = "Базовый актив: " + Win_Opt.Bas_active + "\nЭкспирация: " + Win_Opt.Expir_date_Bas_active;
+            if (Win_Opt.Expir_date_Bas_active != null)
+                label1.Text += "\nТип: " + type + "\nСтрайк: " + Win_Opt.Active_Strike;
             Text = "Окно торговли " + (nRow + 1);
         }
 

@@ -376,8 +376,8 @@ namespace Win_Opt
         /// <summary>
         /// Opens a trade window for the selected row. For an option row, the instrument code fills
         /// Bas_active, the expiry, the call flag and the strike that Form1 reads. Futures or empty
-        /// rows set the base to "All" with no expiry. The split is on 'M', so a code with more than
-        /// one 'M' leaves garb1[1] short of the expiry and strike.
+        /// rows set the base to "All" with no expiry. The split is at the last 'M', so a base that
+        /// holds an 'M' itself stays whole.
         /// </summary>
         void ShowMenu(object sender, EventArgs e)
         {
@@ -385,15 +385,15 @@ namespace Win_Opt
 
            if (pr == null) return;
 
-           if (m_Items.IndexOf(pr) < VdataTable8.Rows.Count)
+           if (m_Items.IndexOf(pr) < copyDataTable.Rows.Count)
            {
                DataRow CustomersRow;
                int i = m_Items.IndexOf(pr);
-               CustomersRow = VdataTable8.Rows[i];
+               CustomersRow = copyDataTable.Rows[i];
                string ss = CustomersRow[1].ToString();
                if (!(ss.Contains("FT")) && ss != "")
                {
-                   string[] garb1 = ss.Split('M');
+                   string[] garb1 = { ss.Substring(0, ss.LastIndexOf('M')), ss.Substring(ss.LastIndexOf('M') + 1) };
                    //новые данные по базовому активу 
                    Bas_active = garb1[0];
                    Expir_date_Bas_active = "M" + garb1[1].Substring(0, 6);
@@ -616,7 +616,7 @@ namespace Win_Opt
         }
 
         /// <summary>
-        /// Exports the grid's dataTable8 to an .xls file: filter values in row 0, headers in row 2,
+        /// Exports the grid's rows, copyDataTable, to an .xls file: filter values in row 0, headers in row 2,
         /// data from row 5. The type from column 19 is placed in sheet column 3, and source columns
         /// 3 to 14 shift right by one to make room.
         /// </summary>
@@ -654,9 +654,9 @@ namespace Win_Opt
             DateTime value = DateTime.Now;
             Worksheet.Rows[0].Cells[11].Value = value;
 
-            for (int i = 0; i < U1.dataTable8.Rows.Count; i++)
+            for (int i = 0; i < copyDataTable.Rows.Count; i++)
             {
-                CustomersRow = U1.dataTable8.Rows[i];
+                CustomersRow = copyDataTable.Rows[i];
                 for (int j = 0; j < 3; j++)
                 {
                     Worksheet.Rows[i + 5].Cells[j].Value = CustomersRow[j].ToString();
