@@ -41,10 +41,15 @@ namespace Tests
         {
             Open();
             Assert.Equal("Общий портфель опционов", _plugin.Text);
+            Show("MO-100");
             Form second = null;
             List<string> dialogs = Host.Dialogs(() => second = Program.Open(typeof(Plugin)));
             Assert.Null(second);
             Assert.Equal(new[] { "Данный плагин уже запущен" }, dialogs);
+            // The refused instance's finalizer leaves the live one's quotes subscribed.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.NotEmpty(Program.DataManager.QuoteSubscribers("RI120000C7"));
         }
 
         [Fact]
@@ -125,6 +130,8 @@ namespace Tests
         {
             Open();
             Assert.Equal(4, Show("ST-002").Count);
+            // The placeholder shows every portfolio.
+            Assert.Equal(7, Show("Выберите портфель").Count);
             Select(Plugin.U1.nComboBoxCommand1, "BR-3.27");
             Assert.Equal(new[] { "BR-3.27M180327CA72.5" }, Show("ST-002").Select(r => r["Instrmt"]));
             Select(Plugin.U1.nComboBoxCommand1, "All");
@@ -151,6 +158,24 @@ namespace Tests
         }
 
         [Fact]
+        public void A_quarterly_option_shows_its_expiry_and_takes_the_smile()
+        {
+            Open(data =>
+            {
+                data.Securities.Add(new Security { code = "RI125000C7Q", tiker = "RTS-3.27_180327CA125000", short_name = "RTS C125000 Q", security_type = "OPT", maturity = new DateTime(2027, 3, 18, 18, 45, 0), strike = 125000, step = 10 });
+                data.Positions.Add(new OpenPos { security = "RI125000C7Q", portfolio = "ST-002", type = "LONG", amount = 1, price = 5000 });
+                data.Quotes.Add(new Quote { security_name = "RI125000C7Q", bid = 4900, ask = 5100, offer_price = 5000, yield = 30 });
+            });
+            Dictionary<string, string> row = Show("ST-002").Single(r => r["Instrmt"] == "RTS-3.27_180327CA125000");
+            Assert.Equal(new[] { "M180327", "30" }, new[] { row["Expir"], row["Volat"] });
+            Host.Field<Dictionary<string, bool>>(typeof(Plugin), "bVolat")["RTS.vlt"] = true;
+            Host.Field<Win_Opt.Volat[]>(typeof(Plugin), "tVolat")[0] = new Win_Opt.Volat { start = true, name = "RTS-3.27", samt = "25", betta = "0", lambda = "0", max = "45", min = "20" };
+            foreach (IQuotesSubscriber subscriber in Program.DataManager.QuoteSubscribers("RI125000C7Q"))
+                subscriber.QuoteUpdate(new Quote { security_name = "RI125000C7Q", bid = 4900, ask = 5100, offer_price = 5000, yield = 30 });
+            Assert.Equal("25", Show("ST-002").Single(r => r["Instrmt"] == "RTS-3.27_180327CA125000")["Volat"]);
+        }
+
+        [Fact]
         public void Closing_is_refused_while_own_orders_exist_and_dispose_cancels_them()
         {
             Open();
@@ -169,7 +194,8 @@ namespace Tests
         [Fact]
         public void Template_keeps_the_selections()
         {
-            Open();
+            // No own order, so the exit sequence may close the table.
+            Open(data => data.Orders.Clear());
             Select(Plugin.U1.nComboBoxCommand1, "Si-3.27");
             Select(Plugin.U1.nComboBoxCommand3, "ST-002");
             Assert.True(Program.Exit());
@@ -198,7 +224,7 @@ namespace Tests
             listener.SetOpenPos(new[] { new OpenPos { security = "Si90000P7", portfolio = "X", amount = 1 }, new OpenPos { security = "SBER", portfolio = "X", amount = 1 } });
             Assert.True(positions.ContainsKey("Si90000P7X"));
             Assert.False(positions.ContainsKey("SBERX"));
-            listener.SetOpenPos(new[] { new OpenPos { security = "Si90000P7", portfolio = "X", amount = 0 } });
+            listener.SetOpenPos(new[] { new OpenPos { security = "UNKNOWN", portfolio = "X", amount = 0 }, new OpenPos { security = "Si90000P7", portfolio = "X", amount = 0 } });
             Assert.False(positions.ContainsKey("Si90000P7X"));
         }
 
@@ -224,11 +250,21 @@ namespace Tests
         {
             Open();
             Show("MO-100");
-            Plugin.U1.nCommand3.PerformClick();
-            Plugin.U1.nCommand3.PerformClick();
+            string bad = System.IO.Path.Combine(Host.Folder, "BAD-3.27M180327.vlt");
+            System.IO.File.WriteAllText(bad, "<Volat><samt>25");
+            try
+            {
+                Plugin.U1.nCommand3.PerformClick();
+                Plugin.U1.nCommand3.PerformClick();
+                Application.DoEvents();
+            }
+            finally { System.IO.File.Delete(bad); }
             Win_Opt.Form8 form = Application.OpenForms.OfType<Win_Opt.Form8>().Single();
-            Application.DoEvents();
             DataGridView files = form.Controls.OfType<DataGridView>().Single();
+            // A smile file that can't be read is reported and stays off.
+            int badRow = files.Rows.Cast<DataGridViewRow>().Single(r => Convert.ToString(r.Cells[0].Value).EndsWith("BAD-3.27M180327.vlt")).Index;
+            Assert.Single(Host.Dialogs(() => Host.Call(form, "nDataGridView1_CellContentClick", files, new DataGridViewCellEventArgs(1, badRow))));
+            Assert.False(Host.Field<Dictionary<string, bool>>(typeof(Plugin), "bVolat").Single(b => b.Key.EndsWith("BAD-3.27M180327.vlt")).Value);
             int row = files.Rows.Cast<DataGridViewRow>().Single(r => Convert.ToString(r.Cells[0].Value).EndsWith("RTS-3.27M180327.vlt")).Index;
             Host.Call(form, "nDataGridView1_CellContentClick", files, new DataGridViewCellEventArgs(1, row));
             Dictionary<string, string> put = Show("MO-100").Single(r => r["CPF"] == "PA");
@@ -274,6 +310,8 @@ namespace Tests
             Select(Plugin.U1.nComboBoxCommand5, "PA");
             Show("ST-002");
             Assert.Equal("Базовый актив: Si-3.27\nЭкспирация: M180327\nТип: Put\nСтрайк: 100000", Trade("Si-3.27M180327PA100000").Controls[0].Text);
+            // Closed trade windows give their places back.
+            Assert.Empty(Host.Dialogs(() => { for (int i = 0; i < 20; i++) Trade("Si-3.27M180327PA100000").Close(); }));
             _plugin.Dispose();
             Assert.True(trade.IsDisposed);
         }

@@ -73,8 +73,6 @@ namespace Win_Opt
                 // goes. The cell is then set by hand to match.
                 if (!Win_Opt.bVolat[this.nDataGridView1.Rows[rowIndex].Cells[0].Value.ToString()])
                 {
-                    this.nDataGridView1.Rows[rowIndex].Cells[1].Value = true;
-                    Win_Opt.bVolat[this.nDataGridView1.Rows[rowIndex].Cells[0].Value.ToString()] = true;
                     XmlTextReader xmlTextReader = new XmlTextReader(Win_Opt.fbVolat[this.nDataGridView1.Rows[rowIndex].Cells[0].Value.ToString()]);
                     // With DTDs prohibited, a file carrying one throws instead of being parsed,
                     // and no external resources are fetched.
@@ -82,9 +80,24 @@ namespace Win_Opt
                     xmlTextReader.XmlResolver = null;
                     XmlSerializer xmlSerializer = new XmlSerializer(typeof(Volat));
                     // The grid row index doubles as the tVolat index, so rows must stay in the
-                    // order Form8_Load added them from bVolat.
-                    Win_Opt.tVolat[rowIndex] = (Volat)xmlSerializer.Deserialize(xmlTextReader);
-                    xmlTextReader.Close();
+                    // order Form8_Load added them from bVolat. A file that can't be read is
+                    // closed, reported and left switched off.
+                    try
+                    {
+                        Win_Opt.tVolat[rowIndex] = (Volat)xmlSerializer.Deserialize(xmlTextReader);
+                    }
+                    catch (Exception ex)
+                    {
+                        this.nDataGridView1.Rows[rowIndex].Cells[1].Value = false;
+                        MessageBox.Show(ex.Message);
+                        return;
+                    }
+                    finally
+                    {
+                        xmlTextReader.Close();
+                    }
+                    this.nDataGridView1.Rows[rowIndex].Cells[1].Value = true;
+                    Win_Opt.bVolat[this.nDataGridView1.Rows[rowIndex].Cells[0].Value.ToString()] = true;
                     Win_Opt.tVolat[rowIndex].start = true;
                     this.NewConnect();
                     return;
@@ -138,6 +151,7 @@ namespace Win_Opt
         {
             // The flag is cleared on every Dispose call, whatever the value of disposing.
             Win_Opt.bF8 = false;
+            SmartX.Common.L.CultureChanged -= new EventHandler(this.L_CultureChanged);
             if (disposing && this.components != null)
             {
                 this.components.Dispose();

@@ -227,10 +227,13 @@ namespace Win_Opt
 
 
          /// <summary>
-         /// The finalizer unsubscribes call and put quotes, in case OnDispose never ran.
+         /// The finalizer unsubscribes call and put quotes, in case OnDispose never ran. U1 and r1
+         /// are shared, so only the instance they belong to (_INSTANCE) may do it: a refused or
+         /// disposed instance leaves the live one's quotes alone.
          /// </summary>
          ~Win_Opt()
         {
+            if (_INSTANCE != this) return;
             DataRow CustomersRow;
             for (int i = 0; i < U1.dataTable1.Rows.Count; i++)
             {
@@ -307,7 +310,11 @@ namespace Win_Opt
         void L_CultureChanged(object sender, EventArgs e)
         {
             if (handler5 != null)
+            {
+                handler4.Dispose();
                 handler5.Dispose();
+                handler6.Dispose();
+            }
             HandlerMenu();
 
             string st = L.T("Общий портфель опционов");
@@ -420,7 +427,9 @@ namespace Win_Opt
            { Bas_active = "All"; Expir_date_Bas_active = null;}
 
             // The window index passed to Form1 is the selected row's position among the 400 fixed
-            // rows.
+            // rows. Closed trade windows give their places back first.
+            f1 = f1.Where(f => f != null && !f.IsDisposed).Concat(new Form1[20]).Take(20).ToArray();
+            iForm = f1.Count(f => f != null);
             if (iForm < 20)
             {
                 f1[iForm] = new Form1(m_Items.IndexOf(pr));
@@ -955,11 +964,12 @@ namespace Win_Opt
                                     CustomersRow["Volat"] = Math.Round(Convert.ToDouble(CustomersRow1[7]), 2).ToString();
 
                                 // The expiry is the six characters after the last 'M' of the
-                                // instrument code, prefixed with "M". A code with no 'M', or fewer
-                                // than six characters after it, throws, and the whole tick is
-                                // abandoned through the catch.
+                                // instrument code (after the '_' of a quarterly OPT code), prefixed
+                                // with "M". Fewer than six characters after it throw, and the whole
+                                // tick is abandoned through the catch.
                                 String ss = CustomersRow[1].ToString();
                                 int match_index = ss.LastIndexOf('M');
+                                if (match_index < 0) match_index = ss.LastIndexOf('_');
                                 ss = ss.Remove(match_index, 1);
                                 ss = ss.Insert(match_index, "%");
                                 string[] garb1 = ss.Split('%');
@@ -1065,11 +1075,13 @@ namespace Win_Opt
                         // A second pass over the same rows handles ST- and RF- portfolios by
                         // direct name comparison. It runs whether or not isDic_Matrix is set. A
                         // row can only pass one pass, because the selected name cannot contain
-                        // both MO- and ST-/RF-.
+                        // both MO- and ST-/RF-. The placeholder or an empty selection shows every
+                        // portfolio, through this pass alone.
                         for (int i = 0; i < U1.dataTable8.Rows.Count; i++)
                         {
                             CustomersRow = U1.dataTable8.Rows[i];
-                            if ((U1.nComboBoxCommand3.ControlText.Contains("ST-") || U1.nComboBoxCommand3.ControlText.Contains("RF-"))
+                            if ((U1.nComboBoxCommand3.ControlText.Contains("ST-") || U1.nComboBoxCommand3.ControlText.Contains("RF-")
+                                 || (U1.nComboBoxCommand3.ControlText == "") || (U1.nComboBoxCommand3.ControlText == "Выберите портфель"))
                                 && ((CustomersRow["Портфель"].ToString() == U1.nComboBoxCommand3.ControlText)
                                   || (U1.nComboBoxCommand3.ControlText == "") || (U1.nComboBoxCommand3.ControlText == "Выберите портфель")))
                             {
@@ -1705,7 +1717,7 @@ namespace Win_Opt
             for (int i = 0; i < U1.dataTable3.Rows.Count; i++)
             {
                 DataRow CustomersRow2 = U1.dataTable3.Rows[i];
-                string st = CustomersRow2[1].ToString();
+                string st = CustomersRow2[1].ToString() + "_FT";
                 ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
             }
             for (int i = 0; i < U1.dataTable11.Rows.Count; i++)
@@ -1723,13 +1735,19 @@ namespace Win_Opt
             for (int i = 0; i < U1.dataTable13.Rows.Count; i++)
             {
                 DataRow CustomersRow2 = U1.dataTable13.Rows[i];
-                string st = CustomersRow2[1].ToString();
+                string st = CustomersRow2[1].ToString() + "_FT";
                 ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
             }
             mOpenPos.Clear();
             mMyOrders.Clear();
 
             ((IMatrixConnector)Program.DataManager).UnsubscribePortfoio(St_portf, pw);
+            // Every portfolio OnConnected requested: the listed names, an MO- name through Dic_Matrix.
+            for (int i = 1; i < U1.nComboBoxCommand3.Items.Count; i++)
+            {
+                string name = U1.nComboBoxCommand3.Items[i].ToString();
+                ((IMatrixConnector)Program.DataManager).UnsubscribePortfoio(isDic_Matrix && Dic_Matrix.ContainsKey(name) ? Dic_Matrix[name] : name, pw);
+            }
 
             U1.Dispose();
             _INSTANCE = null;

@@ -234,9 +234,10 @@ namespace Win_Opt
                     }
                     else
                     {
-                            // This branch looks up the symbol without the null check used above,
-                            // so an unknown symbol with zero amount throws.
+                            // An unknown symbol was never kept, so there is nothing to remove.
                             security = ((IMatrixConnector)Program.DataManager).GetSymbol(openPos.security);
+                            if (security == null)
+                                continue;
                             Win_Opt.mOpenPos.Remove(security.code + openPos.portfolio);
                     }
 
@@ -350,7 +351,7 @@ namespace Win_Opt
                         if (Win_Opt.tVolat[jVolat] != null && Win_Opt.tVolat[jVolat].start)
                         {
                             var security_s = ((IMatrixConnector)Program.DataManager).GetSymbol(name_s);
-                            if (security_s.tiker.Contains(Win_Opt.tVolat[jVolat].name))
+                            if (security_s != null && security_s.tiker.Contains(Win_Opt.tVolat[jVolat].name))
                             {
                                 double sspr, yinf2, YP, rr, ss1, cenabaz;
                                 double eprice = security_s.strike;
@@ -364,10 +365,12 @@ namespace Win_Opt
                                         
                                         String name_b = security_s.tiker;
                                         // The underlying's name is the option ticker cut before
-                                        // its last 'M'; it must match column 1 of dataTable3,
-                                        // whose Last price becomes F. If no row matches or Last is
-                                        // empty, F stays 0 and the log in YP is not finite.
+                                        // its last 'M' (its last '_' for a quarterly OPT ticker);
+                                        // it must match column 1 of dataTable3, whose Last price
+                                        // becomes F. If no row matches or Last is empty, F stays 0
+                                        // and the log in YP is not finite.
                                         int i = name_b.LastIndexOf('M');
+                                        if (i < 0) i = name_b.LastIndexOf('_');
                                         name_b = name_b.Substring(0, i);
                                         if (name_k == name_b)
                                         {
@@ -411,9 +414,9 @@ namespace Win_Opt
                                 double qq1;
                                 qq1 = security_s.step;
                                 ii = 0;
-                                // The exact double comparisons map the price step to the rounding
-                                // digits; a step not equal to one of these literals leaves ii at
-                                // 0, so the theoretical price is rounded to a whole number.
+                                // The rounding digits are the decimal places of the price step
+                                // (0.05 gives 2, 0.5 gives 1); the exact comparisons below agree.
+                                ii = (decimal.GetBits((decimal)qq1)[3] >> 16) & 0xFF;
                                 if (qq1 == 0.1) ii = 1;
                                 if (qq1 == 0.01) ii = 2;
                                 if (qq1 == 0.001) ii = 3;
@@ -580,8 +583,9 @@ namespace Win_Opt
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Program.ShowAlertMessage(L.T("Ошибка обработки котировки ") + name_s + ": " + e.Message, SmartX.Controls.OutputIcon.Error, DateTime.Now.ToString());
             }
         }
         /// <summary>
