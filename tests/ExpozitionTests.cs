@@ -146,6 +146,32 @@ namespace Tests
         }
 
         [Fact]
+        public void A_quarterly_option_quote_is_priced_by_the_smile_at_its_future()
+        {
+            Open(data => data.Securities.Add(new Security { code = "RI125000C7Q", tiker = "RTS-3.27_180327CA125000", security_type = "OPT", maturity = new DateTime(2027, 3, 18, 18, 45, 0), strike = 125000, step = 10 }));
+            Win_Opt.UserControl1 u1 = Host.Field<Win_Opt.UserControl1>(Table, "U1");
+            u1.dataTable13.Rows.Add("RTS-3.27", "RTS-3.27", null, null, null, null, null, null, null, null, null, null, "120000");
+            Host.Field<Dictionary<string, bool>>(Table, "bVolat")["RTS.vlt"] = true;
+            Host.Field<Expozition.Volat[]>(Table, "tVolat")[0] = new Expozition.Volat { start = true, name = "RTS-3.27", samt = "25", betta = "0", lambda = "0", max = "45", min = "20" };
+            Host.Call(Inner, "UpSignature", "RI125000C7Q");
+            Host.Field<Expozition.post>(Table, "r1").QuoteUpdate(new Quote { security_name = "RI125000C7Q", bid = 4900, ask = 5100, offer_price = 5000, yield = 30 });
+            DataRow row = u1.dataTable1.Rows.Cast<DataRow>().Single(r => (string)r[1] == "RI125000C7Q");
+            Assert.Equal(new[] { "4900", "5100", "25" }, new[] { row[3], row[4], row[7] });
+        }
+
+        [Fact]
+        public void Trade_window_splits_the_option_code_at_its_last_M()
+        {
+            Open();
+            Host.Field<Win_Opt.UserControl1>(Table, "U1").dataTable8.Rows.Add("MIX-3.27_FT", "MIX-3.27M180327CA2800");
+            Host.Tick(Inner);
+            Host.Grid(Inner).CurrentCell = Host.Grid(Inner)[0, 0];
+            Host.Call(Inner, "ShowMenu", null, EventArgs.Empty);
+            Application.OpenForms.OfType<Win_Opt.Form1>().Last().Close();
+            Assert.Equal(new[] { "MIX-3.27", "M180327", "2800" }, new[] { "Bas_active", "Expir_date_Bas_active", "Active_Strike" }.Select(f => Host.Field<string>(Table, f)));
+        }
+
+        [Fact]
         public void Book_snapshot_is_stored_for_a_listed_security()
         {
             Open();

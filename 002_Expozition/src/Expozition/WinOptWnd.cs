@@ -228,8 +228,8 @@ namespace Expozition
             string s;
             System.Data.DataRow CustomersRow;
 
-            // Column 1 of each instrument table holds the code that was subscribed with r1, so the
-            // same listener is passed back to unsubscribe it.
+            // Column 1 of each instrument table holds the code that was subscribed with r1 (the
+            // base tables 3 and 13 with "_FT"), so the same listener is passed back to unsubscribe it.
             for (i = 0; i < U1.dataTable1.Rows.Count; i++)
             {
                 CustomersRow = U1.dataTable1.Rows[i];
@@ -247,7 +247,7 @@ namespace Expozition
             for (i = 0; i < U1.dataTable3.Rows.Count; i++)
             {
                 CustomersRow = U1.dataTable3.Rows[i];
-                string s2 = CustomersRow[1].ToString();
+                string s2 = CustomersRow[1].ToString() + "_FT";
                 Program.DataManager.UnsubscribeQuotes("RTS_FUT", s2, r1);
              
             }
@@ -268,7 +268,7 @@ namespace Expozition
             for (i = 0; i < U1.dataTable13.Rows.Count; i++)
             {
                 CustomersRow = U1.dataTable13.Rows[i];
-                string s5 = CustomersRow[1].ToString();
+                string s5 = CustomersRow[1].ToString() + "_FT";
                 Program.DataManager.UnsubscribeQuotes("RTS_FUT", s5, r1);
             }
 
@@ -277,6 +277,11 @@ namespace Expozition
             mOpenPos.Clear();
             mMyOrders.Clear();
             Program.DataManager.UnsubscribePortfoio(St_portf, pw);
+            // Every portfolio OnConnected requested, as listed after "Select a portfolio".
+            for (i = 1; i < U1.nComboBoxCommand3.Items.Count; i++)
+                Program.DataManager.UnsubscribePortfoio(U1.nComboBoxCommand3.Items[i].ToString(), pw);
+            Nevron.UI.WinForm.Controls.NUIManager.GlobalPaletteChange -= new EventHandler(OnPaletteChanged);
+            SmartX.Common.L.CultureChanged -= new EventHandler(L_CultureChanged);
 
 
            
@@ -563,7 +568,8 @@ namespace Expozition
 
             }
             // Fills U2.dataTable1 with every future/portfolio pair, skipping the "All" and "Select
-            // a portfolio" placeholders. It is appended on each connect without clearing first.
+            // a portfolio" placeholders. It is cleared first, so a reconnect lists each pair once.
+            U2.dataTable1.Clear();
             for (int i = 0; i < U1.nComboBoxCommand1.Items.Count; i++)
             {
                 for (int j = 0; j < U1.nComboBoxCommand3.Items.Count; j++)
@@ -1036,13 +1042,13 @@ namespace Expozition
                 string strk = CustomersRow[1].ToString();
 
 
-                // Option codes are split at 'M': the part before is the base asset, and "M" plus
-                // the next six characters is the expiry key. A 'CA' after the split marks a call.
+                // Option codes are split at the last 'M': the part before is the base asset (which
+                // may hold an 'M' itself), and "M" plus the next six characters is the expiry key. A 'CA' after the split marks a call.
                 // The strike follows a space when one is present, otherwise the first 'A'. Codes
                 // with "FT", and empty codes, select "All".
                 if (strk.Contains("FT") != true && strk != "")
                 {
-                    string[] strk1 = strk.Split('M');
+                    string[] strk1 = { strk.Substring(0, strk.LastIndexOf('M')), strk.Substring(strk.LastIndexOf('M') + 1) };
                     Bas_active = strk1[0];
                     Expir_date_Bas_active = "M" + strk1[1].Substring(0, 6);
                     if (strk1[1].Contains("CA") == true) Active_Call = true;

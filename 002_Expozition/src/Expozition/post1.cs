@@ -489,7 +489,7 @@ namespace Expozition
 
 
 
-                            if (code.tiker.Contains(WinOptWnd.Win_Opt.tVolat[ii].name))
+                            if (code != null && code.tiker.Contains(WinOptWnd.Win_Opt.tVolat[ii].name))
                             {
                               
                                 double Xi = code.strike;
@@ -508,8 +508,9 @@ namespace Expozition
                                         var tiker = code.tiker;
                                         int mPos = tiker.LastIndexOf('M');
                                         // The ticker is cut at its last 'M' to get the futures
-                                        // name stored in column 1. With no 'M', Substring throws,
-                                        // and the outer catch drops the whole quote.
+                                        // name stored in column 1; a quarterly OPT ticker, with
+                                        // no 'M', at its last '_'.
+                                        if (mPos < 0) mPos = tiker.LastIndexOf('_');
                                         tiker = tiker.Substring(0, mPos);
 
 
@@ -557,8 +558,9 @@ namespace Expozition
                                 int round = 0;
                                 double ss = code.step;
                             
-                                // Rounding digits come from exact double equality with the price
-                                // step. Any other step rounds to a whole number.
+                                // Rounding digits are the decimal places of the price step (0.05
+                                // gives 2); the exact comparisons below agree.
+                                round = (decimal.GetBits((decimal)ss)[3] >> 16) & 0xFF;
                                 if (ss == 0.1) round = 1;
                                 if (ss == 0.01) round = 2;
                                 if (ss == 0.001) round = 3;
@@ -784,7 +786,10 @@ namespace Expozition
 
 
             } // try
-            catch { }
+            catch (Exception e)
+            {
+                SmartX.Program.ShowAlertMessage(SmartX.Common.L.T("Ошибка обработки котировки ") + name_s + ": " + e.Message, SmartX.Controls.OutputIcon.Error, DateTime.Now.ToString());
+            }
 
 
         }
