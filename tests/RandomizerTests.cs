@@ -169,6 +169,21 @@ namespace Tests
             Host.Tick(_desk);
             Assert.Equal("30.00", Host.Rows(_desk)[1]["Volat"]);
             OwnIV(null);
+            // A bound that doesn't parse is reported, and the quotes still reach the chain.
+            OwnIV(Smile("20", "45,5"));
+            StringWriter console = new StringWriter();
+            TextWriter stdout = Console.Out;
+            Console.SetOut(console);
+            try
+            {
+                foreach (IQuotesSubscriber subscriber in Program.DataManager.QuoteSubscribers("RI120000C7"))
+                    subscriber.QuoteUpdate(new Quote { security_name = "RI120000C7", bid = 7000, ask = 7100, offer_price = 7050, yield = 33 });
+            }
+            finally { Console.SetOut(stdout); }
+            Host.Tick(_desk);
+            Assert.Contains("Error: Ошибка расчёта своей IV для RI120000C7", console.ToString());
+            Assert.Equal(new[] { "7000", "33.00" }, new[] { Host.Rows(_desk)[1]["Bid_Call"], Host.Rows(_desk)[1]["Volat"] });
+            OwnIV(null);
         }
 
         [Fact]

@@ -264,9 +264,8 @@ namespace RandomizerN11
                         {
                             PUT_OI = row2[5].ToString();
                         }
-                        // The put test checks row1[7] in its first half and row2[7] in its second,
-                        // while the calculation itself always uses row1[7].
-                        if (((row2[6].ToString() == "0") && (row1[7].ToString() != "")) || ((row2[6].ToString() == "") && (row2[7].ToString() != "")))
+                        // The put test, like the calculation itself, uses the volatility of row1[7].
+                        if (((row2[6].ToString() == "0") && (row1[7].ToString() != "")) || ((row2[6].ToString() == "") && (row1[7].ToString() != "")))
                         {
                             // если теор. цена Put нулевая или пустая, а волатильность есть - пересчитаем теор. цену
                             try

@@ -34,8 +34,8 @@ namespace RandomizerN11
 
         public void QuoteUpdate(ITINConnection.Quote quote)
         {
-        	// Any exception, including a null symbol from GetSymbol or a bad number format, ends
-        	// processing silently. Tables not yet reached keep their old values.
+        	// A smile that can't be applied (a value that doesn't parse) is reported and the quote
+        	// keeps its own price and volatility; any other exception is reported and ends processing.
         	try{
             ask = quote.ask;
             bid  = quote.bid;
@@ -57,7 +57,7 @@ namespace RandomizerN11
             {
                 ITINConnection.Security oSymbol = SmartX.Program.DataManager.GetSymbol(name_s);
                 
-                if (oSymbol.tiker.Contains(Randomizer11.t2.name)) 
+                if (oSymbol != null && oSymbol.tiker.Contains(Randomizer11.t2.name)) 
                 {
                    
                      double xx;
@@ -70,6 +70,8 @@ namespace RandomizerN11
                      int p;
                      double fría;
 
+                    try
+                    {
 
                     E = oSymbol.strike;
                     F = Convert.ToDouble(Randomizer11.U1.nCommand7.Properties.Text);
@@ -88,8 +90,7 @@ namespace RandomizerN11
                    s1=S * (1 + s2 / 6 * Convert.ToDouble(Randomizer11.t2.betta) + s2 * s2 / 24.0 * Convert.ToDouble(Randomizer11.t2.lambda));
                    
                     // s1 is held inside [min, max]. Both bounds are parsed again from strings on
-                    // every quote, so a malformed entry throws, and the empty catch then skips
-                    // every table update for this quote.
+                    // every quote, so a malformed entry throws into the catch below.
                     if (s1 > Convert.ToDouble(Randomizer11.t2.max)) s1 = Convert.ToDouble(Randomizer11.t2.max);
                     if (s1 < Convert.ToDouble(Randomizer11.t2.min)) s1 = Convert.ToDouble(Randomizer11.t2.min);
                    
@@ -117,6 +118,11 @@ namespace RandomizerN11
 
                     theor_price = Math.Round(fría, p);
                     volat = s1 ;
+                    }
+                    catch (Exception e)
+                    {
+                        SmartX.Program.ShowAlertMessage(SmartX.Common.L.T("Ошибка расчёта своей IV для ") + name_s + ": " + e.Message, SmartX.Controls.OutputIcon.Error, DateTime.Now.ToString());
+                    }
                     
                    
                 }
@@ -433,7 +439,10 @@ namespace RandomizerN11
 
 
         }
-        catch { }
+        catch (Exception e)
+        {
+            SmartX.Program.ShowAlertMessage(SmartX.Common.L.T("Ошибка обработки котировки ") + name_s + ": " + e.Message, SmartX.Controls.OutputIcon.Error, DateTime.Now.ToString());
+        }
         
         }
 
