@@ -278,6 +278,7 @@ namespace RandomizerN11
             Subscribe(false);
             foreach (string portfolio in m_Portfolios)
                 Program.DataManager.UnsubscribePortfoio(portfolio, pw);
+            L.CultureChanged -= L_CultureChanged;
             U1.Dispose();
             base.OnDispose();
         }

@@ -88,6 +88,7 @@ namespace Win_Opt
                     }
                     catch (Exception ex)
                     {
+                        this.nDataGridView1.CancelEdit();
                         this.nDataGridView1.Rows[rowIndex].Cells[1].Value = false;
                         MessageBox.Show(ex.Message);
                         return;

@@ -1749,6 +1749,8 @@ namespace Win_Opt
                 ((IMatrixConnector)Program.DataManager).UnsubscribePortfoio(isDic_Matrix && Dic_Matrix.ContainsKey(name) ? Dic_Matrix[name] : name, pw);
             }
 
+            NUIManager.GlobalPaletteChange -= new System.EventHandler(OnPaletteChanged);
+            L.CultureChanged -= new EventHandler(L_CultureChanged);
             U1.Dispose();
             _INSTANCE = null;
             base.OnDispose();
