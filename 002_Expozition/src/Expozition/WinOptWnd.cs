@@ -1043,7 +1043,8 @@ namespace Expozition
 
 
                 // Option codes are split at the last 'M': the part before is the base asset (which
-                // may hold an 'M' itself), and "M" plus the next six characters is the expiry key. A 'CA' after the split marks a call.
+                // may hold an 'M' itself), and "M" plus the next six characters is the expiry key.
+                // A 'CA' after the split marks a call.
                 // The strike follows a space when one is present, otherwise the first 'A'. Codes
                 // with "FT", and empty codes, select "All".
                 if (strk.Contains("FT") != true && strk != "")
