@@ -13,7 +13,7 @@ using Window = Expozition.WinOptWnd;
 
 namespace Tests
 {
-    /// <summary>Part 2, the hedge manager, created by the host stand-in with the sample data.</summary>
+    /// <summary>The hedge manager, created by the host stand-in with the sample data.</summary>
     public class ExpozitionTests : IDisposable
     {
         private static readonly Type Table = typeof(Window).GetNestedType("Win_Opt", BindingFlags.NonPublic);

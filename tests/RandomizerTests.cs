@@ -12,7 +12,7 @@ using Desk = RandomizerN11.Randomizer11;
 
 namespace Tests
 {
-    /// <summary>Part 1, the option desk, created by the host stand-in with the sample data.</summary>
+    /// <summary>The option desk, created by the host stand-in with the sample data.</summary>
     public class RandomizerTests : IDisposable
     {
         private Desk _desk;

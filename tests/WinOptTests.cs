@@ -12,7 +12,7 @@ using Plugin = Win_Opt.Win_Opt;
 
 namespace Tests
 {
-    /// <summary>Part 3, "Общий портфель опционов", opened in the host stand-in with the sample data.</summary>
+    /// <summary>"Общий портфель опционов", opened in the host stand-in with the sample data.</summary>
     public class WinOptTests : IDisposable
     {
         private Plugin _plugin;
