@@ -184,7 +184,7 @@ namespace RandomizerN11
 
                     // Strikes above Max_Strike are skipped entirely, so the fields keep whatever
                     // they held from an earlier call.
-                    if ((row1[2].ToString() != "") && (Convert.ToDouble(row1[2]) <= Convert.ToDouble(Randomizer11.Max_Strike)))
+                    if ((row1[2].ToString() != "") && (Convert.ToDouble(row1[2]) <= Randomizer11.Max_Strike))
                     {
 
                         // заполняем таблицу 
@@ -343,11 +343,11 @@ namespace RandomizerN11
                                     In_Call = "0"; // В6
                                     // With F 95 and strike 100: In_Call is 0 and In_Put is 5. A
                                     // put priced at 7 then has a time value of 2.
-                                    In_Put = ZnRabValue(Convert.ToString(Math.Round(Convert.ToDouble(Strik - F), 6))); // AS - страйк минус фьюч)
+                                    In_Put = ZnRabValue(Convert.ToString(Math.Round(Strik - F, 6))); // AS - страйк минус фьюч)
                                 }
                                 else
                                 {
-                                    In_Call = ZnRabValue(Convert.ToString(Math.Round(Convert.ToDouble(F - Strik), 6)));
+                                    In_Call = ZnRabValue(Convert.ToString(Math.Round(F - Strik, 6)));
                                     In_Put = "0";
                                 }
                                 double res = Math.Round(TCall - Convert.ToDouble(In_Call), 6); //BX
@@ -368,11 +368,11 @@ namespace RandomizerN11
                                 if (F < Strik)
                                 {
                                     In_Call = "0"; // В6
-                                    In_Put = Convert.ToString(Math.Round(Convert.ToDouble(Strik - F), 6)); // AS - страйк минус фьюч)
+                                    In_Put = Convert.ToString(Math.Round(Strik - F, 6)); // AS - страйк минус фьюч)
                                 }
                                 else
                                 {
-                                    In_Call = Convert.ToString(Math.Round(Convert.ToDouble(F - Strik), 6));
+                                    In_Call = Convert.ToString(Math.Round(F - Strik, 6));
                                     In_Put = "0";
                                 }
                                 double res = Math.Round(TCall - Convert.ToDouble(In_Call), 6); //BX

@@ -454,7 +454,7 @@ namespace RandomizerN11
             // 0.7916666666666666 day (19/24). Results at or below zero become 0. The caller
             // divides by 365, so RIHT can then get T = 0, which makes Sigma*sqrt(T) zero in d1 and
             // d2.
-            double T = Convert.ToDouble(TS.Days) + Convert.ToDouble(TS.Hours) / 24.0 + Convert.ToDouble(TS.Minutes) / 1440.0 + Convert.ToDouble(TS.Seconds) / 86400.0 + Convert.ToDouble(0.7916666666666666);
+            double T = Convert.ToDouble(TS.Days) + Convert.ToDouble(TS.Hours) / 24.0 + Convert.ToDouble(TS.Minutes) / 1440.0 + Convert.ToDouble(TS.Seconds) / 86400.0 + 0.7916666666666666;
             if (T > 0) 
             return T;
             else return 0;

@@ -185,7 +185,7 @@ namespace Win_Opt
 
             // At most 20 trade windows are tracked; ShowMenu refuses more.
             f1 = new Form1[20];
-            bool b_connect = ((IMatrixConnector)Program.DataManager).Connected;
+            bool b_connect = Program.DataManager.Connected;
             U1 = new UserControl1();
             AddToolBar(U1.nToolbar1);
             // Own IV: one Form8 at a time; its Dispose clears bF8.
@@ -239,14 +239,14 @@ namespace Win_Opt
             {
                 CustomersRow = U1.dataTable1.Rows[i];
                 string st = CustomersRow[1].ToString();
-                ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
+                Program.DataManager.UnsubscribeQuotes("RTS_FUT", st, r1);
             }
 
             for (int i = 0; i < U1.dataTable2.Rows.Count; i++)
             {
                 CustomersRow = U1.dataTable2.Rows[i];
                 string st = CustomersRow[1].ToString();
-                ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
+                Program.DataManager.UnsubscribeQuotes("RTS_FUT", st, r1);
             }
         }
 
@@ -349,7 +349,7 @@ namespace Win_Opt
        
         private void command_Click(object sender, CommandEventArgs e)
         {
-                    IList<ITINConnection.Security> secu = ((IMatrixConnector)Program.DataManager).GetSymbols();
+                    IList<ITINConnection.Security> secu = Program.DataManager.GetSymbols();
 
                     Security s = null;
 
@@ -1209,11 +1209,11 @@ namespace Win_Opt
         private string UpSignature (string symbol){
             Security se;
 
-            se = ((IMatrixConnector)Program.DataManager).GetSymbol(symbol);
+            se = Program.DataManager.GetSymbol(symbol);
 
             if (se.security_type.Contains("OPT"))
             {
-                se = ((IMatrixConnector)Program.DataManager).GetSymbol(symbol);
+                se = Program.DataManager.GetSymbol(symbol);
 
                 DO = se.maturity.ToString();
                 if (se.security_type == "OPTM")
@@ -1234,8 +1234,8 @@ namespace Win_Opt
 
                     string st_ft = CustomersRow[1].ToString() + "_FT";
 
-                    ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st_ft, r1);
-                    ((IMatrixConnector)Program.DataManager).SubscribeQuotes("RTS_FUT", st_ft, r1); //базовый актив опциона
+                    Program.DataManager.UnsubscribeQuotes("RTS_FUT", st_ft, r1);
+                    Program.DataManager.SubscribeQuotes("RTS_FUT", st_ft, r1); //базовый актив опциона
 
                     // "CA" must occur after index 5, so a CA inside the leading base code is not
                     // taken as the option type.
@@ -1259,8 +1259,8 @@ namespace Win_Opt
                         CustomersRow[11] = se.maturity;
                         U1.dataTable1.Rows.Add(CustomersRow);
 
-                        ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", symbol, r1);
-                        ((IMatrixConnector)Program.DataManager).SubscribeQuotes("RTS_FUT", symbol, r1);
+                        Program.DataManager.UnsubscribeQuotes("RTS_FUT", symbol, r1);
+                        Program.DataManager.SubscribeQuotes("RTS_FUT", symbol, r1);
 
 
                     return "CALL";
@@ -1287,8 +1287,8 @@ namespace Win_Opt
                             U1.dataTable2.Rows.Add(CustomersRow);
 
                            
-                            ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", symbol, r1);
-                            ((IMatrixConnector)Program.DataManager).SubscribeQuotes("RTS_FUT", symbol, r1);
+                            Program.DataManager.UnsubscribeQuotes("RTS_FUT", symbol, r1);
+                            Program.DataManager.SubscribeQuotes("RTS_FUT", symbol, r1);
 
                             return "PUT";
                         }
@@ -1312,8 +1312,8 @@ namespace Win_Opt
 
                     string st_ft = CustomersRow[1].ToString() + "_FT";
 
-                    ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st_ft, r1);
-                    ((IMatrixConnector)Program.DataManager).SubscribeQuotes("RTS_FUT", st_ft, r1); //базовый актив опциона
+                    Program.DataManager.UnsubscribeQuotes("RTS_FUT", st_ft, r1);
+                    Program.DataManager.SubscribeQuotes("RTS_FUT", st_ft, r1); //базовый актив опциона
 
                     if (se.tiker.LastIndexOf("CA") > 5 && se.status == Security.SecurityStatus.SEC_TRADING)
                     {
@@ -1335,8 +1335,8 @@ namespace Win_Opt
                         CustomersRow[11] = se.maturity;
                         U1.dataTable1.Rows.Add(CustomersRow);
 
-                        ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", symbol, r1);
-                        ((IMatrixConnector)Program.DataManager).SubscribeQuotes("RTS_FUT", symbol, r1);
+                        Program.DataManager.UnsubscribeQuotes("RTS_FUT", symbol, r1);
+                        Program.DataManager.SubscribeQuotes("RTS_FUT", symbol, r1);
 
                         return "CALL";
                     }
@@ -1362,8 +1362,8 @@ namespace Win_Opt
                             U1.dataTable2.Rows.Add(CustomersRow);
 
 
-                            ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", symbol, r1);
-                            ((IMatrixConnector)Program.DataManager).SubscribeQuotes("RTS_FUT", symbol, r1);
+                            Program.DataManager.UnsubscribeQuotes("RTS_FUT", symbol, r1);
+                            Program.DataManager.SubscribeQuotes("RTS_FUT", symbol, r1);
 
                             return "PUT";
                         }
@@ -1383,8 +1383,8 @@ namespace Win_Opt
 
                 string st = CustomersRow[1].ToString() + "_FT";
 
-                ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
-                ((IMatrixConnector)Program.DataManager).SubscribeQuotes("RTS_FUT", st, r1);
+                Program.DataManager.UnsubscribeQuotes("RTS_FUT", st, r1);
+                Program.DataManager.SubscribeQuotes("RTS_FUT", st, r1);
 
                 return "F";
           }
@@ -1485,7 +1485,7 @@ namespace Win_Opt
         {
                 isDic_Matrix = false;
                 Dic_Matrix = new Dictionary<string, string>();
-                foreach (ITINConnection.UserAccount account in ((IMatrixConnector)Program.DataManager).GetAccounts())
+                foreach (ITINConnection.UserAccount account in Program.DataManager.GetAccounts())
                 {
                     if (account.portfolio.Contains("RF"))
                         if ((account.portfolio != account.edpId) && (account.edpId != ""))
@@ -1499,7 +1499,7 @@ namespace Win_Opt
                 U1.nComboBoxCommand1.Items.Clear();
                 U1.nComboBoxCommand2.Items.Clear();
                 U1.nComboBoxCommand3.Items.Clear();
-                securs = ((IMatrixConnector)Program.DataManager).GetSymbols();
+                securs = Program.DataManager.GetSymbols();
                 List<string> garb = new List<string>();
 
 
@@ -1550,7 +1550,7 @@ namespace Win_Opt
 
 
 
-                uaccount = ((IMatrixConnector)Program.DataManager).GetAccounts();
+                uaccount = Program.DataManager.GetAccounts();
                 List<string> acc = new List<string>();
                 List<string> port = new List<string>();
                 foreach (UserAccount ua in uaccount)
@@ -1564,7 +1564,7 @@ namespace Win_Opt
                 pw = new portf();
 
                 U1.nComboBoxCommand3.Items.Add(L.T("Выберите портфель"));
-                List<UserAccount> uacc = new List<UserAccount>(((IMatrixConnector)Program.DataManager).GetAccounts());
+                List<UserAccount> uacc = new List<UserAccount>(Program.DataManager.GetAccounts());
                 if (uacc != null)
                 {
                     uacc.Sort(UserAccount.Comparer);
@@ -1578,8 +1578,8 @@ namespace Win_Opt
                             {
                                 string st3 = Dic_Matrix[ua.name];
                         int ind = U1.nComboBoxCommand3.Items.Add(ua.name);
-                        ((IMatrixConnector)Program.DataManager).UnsubscribePortfoio(st3, pw);
-                        ((IMatrixConnector)Program.DataManager).RequestPortfolio(st3, pw);                            
+                        Program.DataManager.UnsubscribePortfoio(st3, pw);
+                        Program.DataManager.RequestPortfolio(st3, pw);                            
                             }
                             catch
                             {}
@@ -1590,8 +1590,8 @@ namespace Win_Opt
                         if (ua.name.Contains("RF-") || ua.name.Contains("ST-"))
                         {
                             int ind = U1.nComboBoxCommand3.Items.Add(ua.name);
-                            ((IMatrixConnector)Program.DataManager).UnsubscribePortfoio(ua.name, pw);
-                            ((IMatrixConnector)Program.DataManager).RequestPortfolio(ua.name, pw);
+                            Program.DataManager.UnsubscribePortfoio(ua.name, pw);
+                            Program.DataManager.RequestPortfolio(ua.name, pw);
                          }
                         }
                     }
@@ -1605,8 +1605,8 @@ namespace Win_Opt
                         if ((portf.PfName).Contains("RF-") || (portf.PfName).Contains("ST-"))
                         {
                             int ind = U1.nComboBoxCommand3.Items.Add(portf.PfName);
-                            ((IMatrixConnector)Program.DataManager).UnsubscribePortfoio(portf.PfName, pw);
-                            ((IMatrixConnector)Program.DataManager).RequestPortfolio(portf.PfName, pw);
+                            Program.DataManager.UnsubscribePortfoio(portf.PfName, pw);
+                            Program.DataManager.RequestPortfolio(portf.PfName, pw);
                         }
                         }
                     }
@@ -1698,7 +1698,7 @@ namespace Win_Opt
                     if ((whu >= 5000000) && (whu < 6000000))
                     {
                         b1 = true;
-                        ((IMatrixConnector)Program.DataManager).CancelOrder(order.portfolio, order.id, "RTS_FUT", order.security, MyOrder.OrderType.CANCEL_ORDER);
+                        Program.DataManager.CancelOrder(order.portfolio, order.id, "RTS_FUT", order.security, MyOrder.OrderType.CANCEL_ORDER);
                     }
                 }
             }
@@ -1706,47 +1706,47 @@ namespace Win_Opt
             {
                 DataRow CustomersRow2 = U1.dataTable1.Rows[i];
                 string st = CustomersRow2[1].ToString();
-                ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
+                Program.DataManager.UnsubscribeQuotes("RTS_FUT", st, r1);
             }
             for (int i = 0; i < U1.dataTable2.Rows.Count; i++)
             {
                 DataRow CustomersRow2 = U1.dataTable2.Rows[i];
                 string st = CustomersRow2[1].ToString();
-                ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
+                Program.DataManager.UnsubscribeQuotes("RTS_FUT", st, r1);
             }
             for (int i = 0; i < U1.dataTable3.Rows.Count; i++)
             {
                 DataRow CustomersRow2 = U1.dataTable3.Rows[i];
                 string st = CustomersRow2[1].ToString() + "_FT";
-                ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
+                Program.DataManager.UnsubscribeQuotes("RTS_FUT", st, r1);
             }
             for (int i = 0; i < U1.dataTable11.Rows.Count; i++)
             {
                 DataRow CustomersRow2 = U1.dataTable11.Rows[i];
                 string st = CustomersRow2[1].ToString();
-                ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
+                Program.DataManager.UnsubscribeQuotes("RTS_FUT", st, r1);
             }
             for (int i = 0; i < U1.dataTable12.Rows.Count; i++)
             {
                 DataRow CustomersRow2 = U1.dataTable12.Rows[i];
                 string st = CustomersRow2[1].ToString();
-                ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
+                Program.DataManager.UnsubscribeQuotes("RTS_FUT", st, r1);
             }
             for (int i = 0; i < U1.dataTable13.Rows.Count; i++)
             {
                 DataRow CustomersRow2 = U1.dataTable13.Rows[i];
                 string st = CustomersRow2[1].ToString() + "_FT";
-                ((IMatrixConnector)Program.DataManager).UnsubscribeQuotes("RTS_FUT", st, r1);
+                Program.DataManager.UnsubscribeQuotes("RTS_FUT", st, r1);
             }
             mOpenPos.Clear();
             mMyOrders.Clear();
 
-            ((IMatrixConnector)Program.DataManager).UnsubscribePortfoio(St_portf, pw);
+            Program.DataManager.UnsubscribePortfoio(St_portf, pw);
             // Every portfolio OnConnected requested: the listed names, an MO- name through Dic_Matrix.
             for (int i = 1; i < U1.nComboBoxCommand3.Items.Count; i++)
             {
                 string name = U1.nComboBoxCommand3.Items[i].ToString();
-                ((IMatrixConnector)Program.DataManager).UnsubscribePortfoio(isDic_Matrix && Dic_Matrix.ContainsKey(name) ? Dic_Matrix[name] : name, pw);
+                Program.DataManager.UnsubscribePortfoio(isDic_Matrix && Dic_Matrix.ContainsKey(name) ? Dic_Matrix[name] : name, pw);
             }
 
             NUIManager.GlobalPaletteChange -= new System.EventHandler(OnPaletteChanged);

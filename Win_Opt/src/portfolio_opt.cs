@@ -191,7 +191,7 @@ namespace Win_Opt
                 {
                     if (MyOrder.IsActive(myOrder))
                     {
-                        var security = ((IMatrixConnector)Program.DataManager).GetSymbol(myOrder.security);
+                        var security = Program.DataManager.GetSymbol(myOrder.security);
                         if (security == null || !(security.security_type.Contains("OPT")|| security.security_type.Contains("FUT")))
                             continue;
                         Win_Opt.mMyOrders[myOrder.id] = myOrder;
@@ -225,7 +225,7 @@ namespace Win_Opt
 
                     if (openPos.amount != 0)
                     {
-                        security = ((IMatrixConnector)Program.DataManager).GetSymbol(openPos.security);
+                        security = Program.DataManager.GetSymbol(openPos.security);
                         if (security == null || !(security.security_type.Contains("OPT") || security.security_type.Contains("FUT")))
                             continue;
                         // Positions are keyed by symbol code plus portfolio name; a zero amount
@@ -235,7 +235,7 @@ namespace Win_Opt
                     else
                     {
                             // An unknown symbol was never kept, so there is nothing to remove.
-                            security = ((IMatrixConnector)Program.DataManager).GetSymbol(openPos.security);
+                            security = Program.DataManager.GetSymbol(openPos.security);
                             if (security == null)
                                 continue;
                             Win_Opt.mOpenPos.Remove(security.code + openPos.portfolio);
@@ -350,7 +350,7 @@ namespace Win_Opt
                     {
                         if (Win_Opt.tVolat[jVolat] != null && Win_Opt.tVolat[jVolat].start)
                         {
-                            var security_s = ((IMatrixConnector)Program.DataManager).GetSymbol(name_s);
+                            var security_s = Program.DataManager.GetSymbol(name_s);
                             if (security_s != null && security_s.tiker.Contains(Win_Opt.tVolat[jVolat].name))
                             {
                                 double sspr, yinf2, YP, rr, ss1, cenabaz;

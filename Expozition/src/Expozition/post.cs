@@ -247,7 +247,7 @@ namespace Expozition
 
                     if (MyOrder.IsActive(my))
                     {
-                        var code = ((IMatrixConnector)SmartX.Program.DataManager).GetSymbol(my.security);
+                        var code = SmartX.Program.DataManager.GetSymbol(my.security);
                        
                         // Only active option and futures orders are kept, keyed by order id. An
                         // inactive order is removed whatever its type.
@@ -290,7 +290,7 @@ namespace Expozition
                     {
 
 
-                        code = ((IMatrixConnector)SmartX.Program.DataManager).GetSymbol((String)odd.security);
+                        code = SmartX.Program.DataManager.GetSymbol(odd.security);
                         
 
                         if (code == null || (!code.security_type.Contains("OPT") && !code.security_type.Contains("FUT"))) continue;
@@ -303,7 +303,7 @@ namespace Expozition
                     }
                     else
                     {
-                        code = ((IMatrixConnector)SmartX.Program.DataManager).GetSymbol((String)odd.security);
+                        code = SmartX.Program.DataManager.GetSymbol(odd.security);
 
                         // When the symbol cannot be resolved the key cannot be built, and the
                         // entry is left in place.
@@ -485,7 +485,7 @@ namespace Expozition
                         {
 
 
-                            var code = ((IMatrixConnector)SmartX.Program.DataManager).GetSymbol(name_s);
+                            var code = SmartX.Program.DataManager.GetSymbol(name_s);
 
 
 
