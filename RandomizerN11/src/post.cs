@@ -47,7 +47,6 @@ namespace RandomizerN11
             volat_BRG = volat;
             theor_price = quote.offer_price;
             name_s = quote.security_name;
-            ITINConnection.Security symbol = SmartX.Program.DataManager.GetSymbol(name_s);
             
             
 
@@ -504,8 +503,6 @@ namespace RandomizerN11
                 double LnE_F = Math.Log(F / E);
                 d1 = (LnE_F + 0.5 * Sigma * Sigma * T) / (Sigma * Math.Sqrt(T));
                 d2 = (LnE_F - 0.5 * Sigma * Sigma * T) / (Sigma * Math.Sqrt(T));
-                double xd1 = NORMCUM(d1);
-                double xd2 = NORMCUM(d2);
                 return F * NORMCUM(d1) - E * NORMCUM(d2);
             }
             else { return 0; }

@@ -63,7 +63,6 @@ namespace Win_Opt
 
         private void nDataGridView1_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            int columnIndex = e.ColumnIndex;
             int rowIndex = e.RowIndex;
             int count = Win_Opt.bVolat.Count;
             // Header clicks give row -1, so they are ignored.
@@ -134,8 +133,7 @@ namespace Win_Opt
                     SmartX.Program.DataManager.SubscribeQuotes("RTS_FUT", item1, Win_Opt.r1);
                 }
             }
-            object obj = Win_Opt._locker3w;
-            lock (obj)
+            lock (Win_Opt._locker3w)
             {
                 for (int k = 0; k < Win_Opt.U1.dataTable3.Rows.Count; k++)
                 {

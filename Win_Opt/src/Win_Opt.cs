@@ -185,7 +185,6 @@ namespace Win_Opt
 
             // At most 20 trade windows are tracked; ShowMenu refuses more.
             f1 = new Form1[20];
-            bool b_connect = Program.DataManager.Connected;
             U1 = new UserControl1();
             AddToolBar(U1.nToolbar1);
             // Own IV: one Form8 at a time; its Dispose clears bF8.
@@ -317,7 +316,6 @@ namespace Win_Opt
             }
             HandlerMenu();
 
-            string st = L.T("Общий портфель опционов");
             Text = L.T("Общий портфель опционов");
             U1.nCommand1.Properties.Text = L.T("Б.А.");
             U1.nCommand1.Properties.TooltipText = L.T("Выбор базисного актива");
@@ -660,8 +658,7 @@ namespace Win_Opt
             Worksheet.Rows[2].Cells[15].Value = "P&L";
 
             Worksheet.Rows[0].Cells[10].Value = L.T("Дата");
-            DateTime value = DateTime.Now;
-            Worksheet.Rows[0].Cells[11].Value = value;
+            Worksheet.Rows[0].Cells[11].Value = DateTime.Now;
 
             for (int i = 0; i < copyDataTable.Rows.Count; i++)
             {
@@ -843,7 +840,6 @@ namespace Win_Opt
                     // not_trubble to false, the filter stage is skipped, and the grid keeps what
                     // it showed on the previous tick.
                     U1.dataTable8.Clear();
-                    int count = mOpenPos.Count;
 
                 
 
@@ -1490,9 +1486,8 @@ namespace Win_Opt
                     if (account.portfolio.Contains("RF"))
                         if ((account.portfolio != account.edpId) && (account.edpId != ""))
                         {
-                            string st = account.edpId;
                             isDic_Matrix = true;
-                            Dic_Matrix[st] = account.portfolio;
+                            Dic_Matrix[account.edpId] = account.portfolio;
                         }
                 }
 
@@ -1577,7 +1572,7 @@ namespace Win_Opt
                             try
                             {
                                 string st3 = Dic_Matrix[ua.name];
-                        int ind = U1.nComboBoxCommand3.Items.Add(ua.name);
+                        U1.nComboBoxCommand3.Items.Add(ua.name);
                         Program.DataManager.UnsubscribePortfoio(st3, pw);
                         Program.DataManager.RequestPortfolio(st3, pw);                            
                             }
@@ -1589,7 +1584,7 @@ namespace Win_Opt
                         {
                         if (ua.name.Contains("RF-") || ua.name.Contains("ST-"))
                         {
-                            int ind = U1.nComboBoxCommand3.Items.Add(ua.name);
+                            U1.nComboBoxCommand3.Items.Add(ua.name);
                             Program.DataManager.UnsubscribePortfoio(ua.name, pw);
                             Program.DataManager.RequestPortfolio(ua.name, pw);
                          }
@@ -1604,7 +1599,7 @@ namespace Win_Opt
                         {
                         if ((portf.PfName).Contains("RF-") || (portf.PfName).Contains("ST-"))
                         {
-                            int ind = U1.nComboBoxCommand3.Items.Add(portf.PfName);
+                            U1.nComboBoxCommand3.Items.Add(portf.PfName);
                             Program.DataManager.UnsubscribePortfoio(portf.PfName, pw);
                             Program.DataManager.RequestPortfolio(portf.PfName, pw);
                         }

@@ -393,8 +393,6 @@ namespace Expozition
                 alfa = Math.Log(F / E);
                 D1 = (alfa + 0.5 * Sigma * Sigma * T) / (Sigma * Math.Sqrt(T));
                 D2 = (alfa - 0.5 * Sigma * Sigma * T) / (Sigma * Math.Sqrt(T));
-                double N1 = NORMCUM(D1);
-                double N2 = NORMCUM(D2);
                 return F * NORMCUM(D1) - E * NORMCUM(D2);
             }
             else
@@ -460,9 +458,8 @@ namespace Expozition
                 {
                     if (ua.portfolio != ua.edpId && ua.edpId != "")
                     {
-                        string edp = ua.edpId;
                         isDic_Matrix = true;
-                        Dic_Matrix[edp] = ua.portfolio;
+                        Dic_Matrix[ua.edpId] = ua.portfolio;
                     }
                 }
             }
@@ -560,7 +557,7 @@ namespace Expozition
                         // Only RF- and ST- accounts are offered. Each is unsubscribed before
                         // requesting, so a reconnect does not register pw twice for the same
                         // portfolio.
-                        int dd = U1.nComboBoxCommand3.Items.Add(item1.name);
+                        U1.nComboBoxCommand3.Items.Add(item1.name);
                         Program.DataManager.UnsubscribePortfoio(item1.name, pw);
                         Program.DataManager.RequestPortfolio(item1.name, pw);
                     }
@@ -704,7 +701,6 @@ namespace Expozition
             // bounds throw.
             dBid = new double[100, 50, 2];
             dAsk = new double[100, 50, 2];
-            bool cone = Program.DataManager.Connected;
 
 
 
@@ -930,7 +926,6 @@ namespace Expozition
                 {
                     System.Data.DataRow CustomersRow = null;
 
-                    int height = mOpenPos.Count;
                     
 
                     // VdataTable8 is rebuilt on every tick as a filtered copy of U1.dataTable8.
@@ -1150,8 +1145,7 @@ namespace Expozition
 
 
             wsh.Rows[0].Cells[10].Value = "Дата";
-            System.DateTime aa = System.DateTime.Now;
-            wsh.Rows[0].Cells[11].Value = aa;
+            wsh.Rows[0].Cells[11].Value = System.DateTime.Now;
 
 
             int jk;

@@ -911,8 +911,6 @@ namespace Expozition
                 k = Math.Log(F / E);
                 d1 = (k + 0.5 * Sigma * Sigma * T) / (Sigma * Math.Sqrt(T));
                 d2 = (k - 0.5 * Sigma * Sigma * T) / (Sigma * Math.Sqrt(T));
-                double N1 = NORMCUM(d1);
-                double N2 = NORMCUM(d2);
 
                 return F * NORMCUM(d1) - E * NORMCUM(d2);//Theoretical call option price Theoretical (fair) put option price
 
