@@ -59,8 +59,7 @@ namespace Win_Opt
 
         internal static bool Active_Call = true;
         /// <summary>
-        /// Lower bound of the order-id range treated as this plugin's own; the code compares
-        /// against the literal 5000000.
+        /// Lower bound of the order-id range treated as this plugin's own.
         /// </summary>
         internal static int Long_Identify = 5000000;
 
@@ -265,7 +264,7 @@ namespace Win_Opt
                     foreach (MyOrder order in mMyOrders.Values)
                     {
                         long whu = order.mark_order_id;
-                        if ((whu >= 5000000) && (whu < 6000000))
+                        if ((whu >= Long_Identify) && (whu < 6000000))
                         {
                             b1 = true;
                             break;
@@ -1690,7 +1689,7 @@ namespace Win_Opt
                 foreach (MyOrder order in mMyOrders.Values)
                 {
                     long whu = order.mark_order_id;
-                    if ((whu >= 5000000) && (whu < 6000000))
+                    if ((whu >= Long_Identify) && (whu < 6000000))
                     {
                         b1 = true;
                         Program.DataManager.CancelOrder(order.portfolio, order.id, "RTS_FUT", order.security, MyOrder.OrderType.CANCEL_ORDER);

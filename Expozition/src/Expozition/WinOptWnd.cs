@@ -100,10 +100,10 @@ namespace Expozition
                 foreach (ITINConnection.MyOrder m in Win_Opt.mMyOrders.Values)
                 {
                     long l = m.mark_order_id;
-                    // Orders whose mark id falls in [6000000, 7000000) belong to this manager's
-                    // strategies; Long_Identify holds the same lower bound. Finding any one of
-                    // them is enough to block application exit.
-                    if (l >= 6000000 && l < 7000000)
+                    // Orders whose mark id falls in [Long_Identify, 7000000) belong to this
+                    // manager's strategies. Finding any one of them is enough to block
+                    // application exit.
+                    if (l >= Win_Opt.Long_Identify && l < 7000000)
                     {
                         b = true;
                         break;
@@ -209,7 +209,7 @@ namespace Expozition
                 foreach (ITINConnection.MyOrder m in mMyOrders.Values)
                 {
                     long l = m.mark_order_id;
-                    if (l >= 6000000 && l < 7000000)
+                    if (l >= Long_Identify && l < 7000000)
                     {
                         b = true;
                
