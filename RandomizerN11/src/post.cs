@@ -17,7 +17,7 @@ namespace RandomizerN11
         public double theor_price;
         public double volat_BRG;
         public string name_s;
-        public string rrr;
+        public string last_name;
         public post()
         {
           
@@ -59,7 +59,7 @@ namespace RandomizerN11
                 if (oSymbol != null && oSymbol.tiker.Contains(Randomizer11.t2.name)) 
                 {
                    
-                     double xx;
+                     double T;
                      double S;
                      double s1;
                      double s2;
@@ -67,7 +67,7 @@ namespace RandomizerN11
                      double F;
                      string mat;
                      int p;
-                     double fría;
+                     double price;
 
                     try
                     {
@@ -77,12 +77,12 @@ namespace RandomizerN11
                     S = Convert.ToDouble(Randomizer11.t2.samt);
                     mat=oSymbol.maturity.ToString();
                   
-                    xx = Tdays(Convert.ToDateTime(mat))/365;
+                    T = Tdays(Convert.ToDateTime(mat))/365;
                     // Normalised moneyness: s2 = -ln(F/E) / S / sqrt(T) * 100, with S as the base
                     // smile volatility in percent. Example: F=100, E=110, S=20, T=0.25 gives
                     // ln(1.1)=0.0953, so s2 = 0.0953/20/0.5*100 ≈ 0.953. When T is 0 the division
                     // yields infinity or NaN.
-                    s2 = -Math.Log(F / E) / S / Math.Sqrt(xx)*100 ;
+                    s2 = -Math.Log(F / E) / S / Math.Sqrt(T)*100 ;
 
                    // Smile: s1 = S*(1 + s2*betta/6 + s2^2*lambda/24). With S=20, s2=0.953, betta=1
                    // and lambda=0 this gives 20*1.159 ≈ 23.18 percent.
@@ -98,7 +98,7 @@ namespace RandomizerN11
                     // through put-call parity: call - F + E. This assumes no discounting, as in
                     // the Black formula without rates.
                     if (oSymbol.tiker.Contains("CA"))
-                       fría = RIHT(s1/100, xx, E, F); else fría = RIHT(s1/100, xx, E, F) - F+E;
+                       price = RIHT(s1/100, T, E, F); else price = RIHT(s1/100, T, E, F) - F+E;
 
                     // Decimal places follow the price step. Each later test overrides the earlier
                     // ones, so the coarsest matching threshold wins. Example: step 0.05 gives 2,
@@ -115,7 +115,7 @@ namespace RandomizerN11
                     
 
 
-                    theor_price = Math.Round(fría, p);
+                    theor_price = Math.Round(price, p);
                     volat = s1 ;
                     }
                     catch (Exception e)
@@ -334,8 +334,8 @@ namespace RandomizerN11
                     {
                         DataRow dr = Randomizer11.U1.dataTable13.Rows[inx];
                         String str = dr[1].ToString() + "_FT";
-                        // rrr only keeps the last quote name seen; it does not affect the match.
-                        rrr = quote.security_name;
+                        // last_name only keeps the last quote name seen; it does not affect the match.
+                        last_name = quote.security_name;
                         if (str == quote.security_name)
                         {
 
@@ -420,7 +420,7 @@ namespace RandomizerN11
                 {
                     DataRow dr = Randomizer11.U1.dataTable16.Rows[inx];
                     String str = dr[1].ToString() + "_FT";
-                    rrr = quote.security_name;
+                    last_name = quote.security_name;
                     if (str == quote.security_name)
                     {
 
