@@ -31,13 +31,13 @@ namespace Win_Opt
             int i = 0;
             while (i < files.Length)
             {
-                string[] strArray = files[i].Split(new char[] { '\\' });
+                string[] pathParts = files[i].Split(new char[] { '\\' });
                 // Only files not seen before are added, switched off. Files already known keep
                 // their state each time the window opens.
-                if (!Win_Opt.bVolat.ContainsKey(strArray[strArray.Length - 1]))
+                if (!Win_Opt.bVolat.ContainsKey(pathParts[pathParts.Length - 1]))
                 {
-                    Win_Opt.bVolat.Add(strArray[strArray.Length - 1], false);
-                    Win_Opt.fbVolat.Add(strArray[strArray.Length - 1], files[i]);
+                    Win_Opt.bVolat.Add(pathParts[pathParts.Length - 1], false);
+                    Win_Opt.fbVolat.Add(pathParts[pathParts.Length - 1], files[i]);
                 }
                 i++;
             }
@@ -46,9 +46,9 @@ namespace Win_Opt
             this.nDataGridView1.Rows.Clear();
             foreach (KeyValuePair<string, bool> keyValuePair in Win_Opt.bVolat)
             {
-                int num = this.nDataGridView1.Rows.Add();
-                this.nDataGridView1.Rows[num].Cells[0].Value = keyValuePair.Key;
-                this.nDataGridView1.Rows[num].Cells[1].Value = keyValuePair.Value;
+                int rowIndex = this.nDataGridView1.Rows.Add();
+                this.nDataGridView1.Rows[rowIndex].Cells[0].Value = keyValuePair.Key;
+                this.nDataGridView1.Rows[rowIndex].Cells[1].Value = keyValuePair.Value;
             }
             this.L_CultureChanged(null, null);
             SmartX.Common.L.CultureChanged += new EventHandler(this.L_CultureChanged);
@@ -117,31 +117,31 @@ namespace Win_Opt
             {
                 for (int i = 0; i < Win_Opt.U1.dataTable1.Rows.Count; i++)
                 {
-                    DataRow item = Win_Opt.U1.dataTable1.Rows[i];
-                    string str = item[1].ToString();
-                    SmartX.Program.DataManager.UnsubscribeQuotes("RTS_FUT", str, Win_Opt.r1);
-                    SmartX.Program.DataManager.SubscribeQuotes("RTS_FUT", str, Win_Opt.r1);
+                    DataRow row = Win_Opt.U1.dataTable1.Rows[i];
+                    string code = row[1].ToString();
+                    SmartX.Program.DataManager.UnsubscribeQuotes("RTS_FUT", code, Win_Opt.r1);
+                    SmartX.Program.DataManager.SubscribeQuotes("RTS_FUT", code, Win_Opt.r1);
                 }
             }
             lock (Win_Opt._locker2w)
             {
                 for (int j = 0; j < Win_Opt.U1.dataTable2.Rows.Count; j++)
                 {
-                    DataRow dataRow = Win_Opt.U1.dataTable2.Rows[j];
-                    string item1 = dataRow[1].ToString();
-                    SmartX.Program.DataManager.UnsubscribeQuotes("RTS_FUT", item1, Win_Opt.r1);
-                    SmartX.Program.DataManager.SubscribeQuotes("RTS_FUT", item1, Win_Opt.r1);
+                    DataRow row = Win_Opt.U1.dataTable2.Rows[j];
+                    string code = row[1].ToString();
+                    SmartX.Program.DataManager.UnsubscribeQuotes("RTS_FUT", code, Win_Opt.r1);
+                    SmartX.Program.DataManager.SubscribeQuotes("RTS_FUT", code, Win_Opt.r1);
                 }
             }
             lock (Win_Opt._locker3w)
             {
                 for (int k = 0; k < Win_Opt.U1.dataTable3.Rows.Count; k++)
                 {
-                    DataRow item2 = Win_Opt.U1.dataTable3.Rows[k];
+                    DataRow row = Win_Opt.U1.dataTable3.Rows[k];
                     // Symbols from this table get a suffix, so "X" is subscribed as "X_FT".
-                    string str1 = string.Concat(item2[1].ToString(), "_FT");
-                    SmartX.Program.DataManager.UnsubscribeQuotes("RTS_FUT", str1, Win_Opt.r1);
-                    SmartX.Program.DataManager.SubscribeQuotes("RTS_FUT", str1, Win_Opt.r1);
+                    string code = row[1].ToString() + "_FT";
+                    SmartX.Program.DataManager.UnsubscribeQuotes("RTS_FUT", code, Win_Opt.r1);
+                    SmartX.Program.DataManager.SubscribeQuotes("RTS_FUT", code, Win_Opt.r1);
                 }
             }
         }
