@@ -133,8 +133,8 @@ namespace Win_Opt
 
         private DataRow CustomersRow;
         private DataTable VdataTable8;
-        public string[] garb1;
-        public string[] garb2;
+        public string[] parts;
+        public string[] strikeParts;
         public int a;
         public string DO;
         private int iForm;
@@ -263,8 +263,8 @@ namespace Win_Opt
                 {
                     foreach (MyOrder order in mMyOrders.Values)
                     {
-                        long whu = order.mark_order_id;
-                        if ((whu >= Long_Identify) && (whu < 6000000))
+                        long mark = order.mark_order_id;
+                        if ((mark >= Long_Identify) && (mark < 6000000))
                         {
                             b1 = true;
                             break;
@@ -397,26 +397,26 @@ namespace Win_Opt
                string ss = CustomersRow[1].ToString();
                if (!(ss.Contains("FT")) && ss != "")
                {
-                   string[] garb1 = { ss.Substring(0, ss.LastIndexOf('M')), ss.Substring(ss.LastIndexOf('M') + 1) };
+                   string[] parts = { ss.Substring(0, ss.LastIndexOf('M')), ss.Substring(ss.LastIndexOf('M') + 1) };
                    //новые данные по базовому активу 
-                   Bas_active = garb1[0];
-                   Expir_date_Bas_active = "M" + garb1[1].Substring(0, 6);
-                   if (garb1[1].Contains("CA"))
+                   Bas_active = parts[0];
+                   Expir_date_Bas_active = "M" + parts[1].Substring(0, 6);
+                   if (parts[1].Contains("CA"))
                        Active_Call = true;
                    else
                        Active_Call = false;
-                   string[] garb2;
-                   if (garb1[1].Contains(" "))
+                   string[] strikeParts;
+                   if (parts[1].Contains(" "))
                    {
-                       garb2 = garb1[1].Split(' ');
+                       strikeParts = parts[1].Split(' ');
                    }
                    else
                    {
                        // Without a space, the strike follows the 'A' of CA or PA. The 'A' is put
                        // back on the first half, as in UpSignature.
-                       garb2 = garb1[1].Split('A'); garb2[0] += 'A';
+                       strikeParts = parts[1].Split('A'); strikeParts[0] += 'A';
                    }
-                   Active_Strike = garb2[1];
+                   Active_Strike = strikeParts[1];
                }
                else { Bas_active = "All"; Expir_date_Bas_active = null; }
            }
@@ -493,9 +493,9 @@ namespace Win_Opt
                                 // The filter is the part of the first row's instrument before '-'.
                                 // Any row whose prefix differs sets b, and a warning about mixed
                                 // base assets is shown after writing.
-                                string[] garb2 = CustomersRow[1].ToString().Split('-');
-                                txtLineToWrite = "\tfilter: '" + garb2[0] + "',";
-                                string pred = garb2[0];
+                                string[] baseParts = CustomersRow[1].ToString().Split('-');
+                                txtLineToWrite = "\tfilter: '" + baseParts[0] + "',";
+                                string pred = baseParts[0];
                                 m_saveRevFile.WriteLine(txtLineToWrite);
                                 m_saveRevFile.Flush();
                                 string day, month;
@@ -518,8 +518,8 @@ namespace Win_Opt
                                 for (int i = 0; i < copyDataTable.Rows.Count; i++)
                                 {
                                     CustomersRow = copyDataTable.Rows[i];
-                                    garb2 = CustomersRow[1].ToString().Split('-');
-                                    if (pred != garb2[0])
+                                    baseParts = CustomersRow[1].ToString().Split('-');
+                                    if (pred != baseParts[0])
                                         b = true;
                                     txtLineToWrite = "\t\t\t{";
                                     m_saveRevFile.WriteLine(txtLineToWrite);
@@ -628,8 +628,8 @@ namespace Win_Opt
         /// </summary>
         void ShowMenu5(object sender, EventArgs e)
         {
-            ExcelFile xexcelFile = new ExcelFile();
-            ExcelWorksheet Worksheet = xexcelFile.Worksheets.Add("Test");
+            ExcelFile excelFile = new ExcelFile();
+            ExcelWorksheet Worksheet = excelFile.Worksheets.Add("Test");
 
             Worksheet.Rows[0].Cells[0].Value = L.T("Баз.Акт.");
             Worksheet.Rows[0].Cells[1].Value = U1.nComboBoxCommand1.ControlText;
@@ -675,7 +675,7 @@ namespace Win_Opt
             {
                 // The file is saved under a localized name relative to the current directory. A
                 // save failure is reported as the file being open in Excel.
-                xexcelFile.SaveXls(L.T("Общий портфель опционов.xls"));
+                excelFile.SaveXls(L.T("Общий портфель опционов.xls"));
                 TryToDisplayGeneratedFile(L.T("Общий портфель опционов.xls"));
             }
             catch
@@ -925,8 +925,8 @@ namespace Win_Opt
                                     volat = Convert.ToDouble(CustomersRow1[7]) / 100;
                                 // The maturity in column 11 is turned into years on a 365-day
                                 // basis, so 3.29 days gives about 0.009.
-                                double fill_ex = Tdays(Convert.ToDateTime(CustomersRow1[11])) / 365.0;
-                                double beg_opt = DELTA_APR(volat, fill_ex, st_opt, p_activ);
+                                double years = Tdays(Convert.ToDateTime(CustomersRow1[11])) / 365.0;
+                                double delta = DELTA_APR(volat, years, st_opt, p_activ);
 
                                 CustomersRow["Внутр.стоим."] = "0";
                                 //задание внутр. стоимости
@@ -936,7 +936,7 @@ namespace Win_Opt
                                         CustomersRow["Внутр.стоим."] = Convert.ToString((p_activ - st_opt) * v);
                                     // Call exposure is delta × signed quantity, rounded to 2
                                     // decimals. With delta 0.6 and v = 3 it is 1.8.
-                                    CustomersRow["Экспоз."] = Convert.ToString(Math.Round((beg_opt * v), 2));
+                                    CustomersRow["Экспоз."] = Convert.ToString(Math.Round((delta * v), 2));
                                 }
                                 if (CustomersRow1[10].ToString() == "PA")
                                 {
@@ -944,7 +944,7 @@ namespace Win_Opt
                                         CustomersRow["Внутр.стоим."] = Convert.ToString((-(p_activ) + st_opt) * v);
                                     // Put exposure uses delta − 1 from parity. With a call delta
                                     // of 0.6 and a long of 3, it is (−0.4)·3 = −1.2.
-                                    CustomersRow["Экспоз."] = Convert.ToString(Math.Round(((beg_opt - 1) * v), 2));
+                                    CustomersRow["Экспоз."] = Convert.ToString(Math.Round(((delta - 1) * v), 2));
                                 }
 
                                 // Time value is theoretical value minus intrinsic value, both
@@ -967,9 +967,9 @@ namespace Win_Opt
                                 if (match_index < 0) match_index = ss.LastIndexOf('_');
                                 ss = ss.Remove(match_index, 1);
                                 ss = ss.Insert(match_index, "%");
-                                string[] garb1 = ss.Split('%');
+                                string[] parts = ss.Split('%');
 
-                                CustomersRow["Экспирация"] = "M" + garb1[1].Substring(0, 6);
+                                CustomersRow["Экспирация"] = "M" + parts[1].Substring(0, 6);
                             }
 
 
@@ -1220,11 +1220,11 @@ namespace Win_Opt
                     a = st.LastIndexOf('M');
                     st = st.Remove(a, 1);
                     st = st.Insert(a, "%");
-                    garb1 = st.Split('%');
+                    parts = st.Split('%');
                     CustomersRow = U1.dataTable3.NewRow();
 
-                    CustomersRow[1] = garb1[0];
-                    CustomersRow[0] = garb1[0];
+                    CustomersRow[1] = parts[0];
+                    CustomersRow[0] = parts[0];
                     U1.dataTable3.Rows.Add(CustomersRow);
 
                     string st_ft = CustomersRow[1].ToString() + "_FT";
@@ -1239,16 +1239,16 @@ namespace Win_Opt
                         CustomersRow = U1.dataTable1.NewRow();
                         if (se.tiker.Contains(" "))
                         {
-                            garb1 = se.tiker.Split(' ');
+                            parts = se.tiker.Split(' ');
                         }
                         else
                         {
-                            string[] parts = se.tiker.Split('-'); garb1 = parts[1].Split('A'); garb1[0] += 'A';
+                            string[] dashParts = se.tiker.Split('-'); parts = dashParts[1].Split('A'); parts[0] += 'A';
                         }
 
                         CustomersRow[0] = se.tiker;
                         CustomersRow[1] = se.code;
-                        CustomersRow[2] = Convert.ToDouble(garb1[1]);
+                        CustomersRow[2] = Convert.ToDouble(parts[1]);
                         CustomersRow[9] = st_ft;
                         CustomersRow[10] = "CA";
                         CustomersRow[11] = se.maturity;
@@ -1266,16 +1266,16 @@ namespace Win_Opt
                             CustomersRow = U1.dataTable2.NewRow();
                             if (se.tiker.Contains(" "))
                             {
-                                garb1 = se.tiker.Split(' ');
+                                parts = se.tiker.Split(' ');
                             }
                             else
                             {
-                                string[] parts = se.tiker.Split('-'); garb1 = parts[1].Split('A'); garb1[0] += 'A';
+                                string[] dashParts = se.tiker.Split('-'); parts = dashParts[1].Split('A'); parts[0] += 'A';
                             }
 
                             CustomersRow[0] = se.tiker;
                             CustomersRow[1] = se.code;
-                            CustomersRow[2] = Convert.ToDouble(garb1[1]);
+                            CustomersRow[2] = Convert.ToDouble(parts[1]);
                             CustomersRow[9] = st_ft;
                             CustomersRow[10] = "PA";
                             CustomersRow[11] = se.maturity;
@@ -1298,11 +1298,11 @@ namespace Win_Opt
                     a = st.LastIndexOf('_');
                     st = st.Remove(a, 1);
                     st = st.Insert(a, "%");
-                    garb1 = st.Split('%');
+                    parts = st.Split('%');
                     CustomersRow = U1.dataTable3.NewRow();
 
-                    CustomersRow[1] = garb1[0];
-                    CustomersRow[0] = garb1[0];
+                    CustomersRow[1] = parts[0];
+                    CustomersRow[0] = parts[0];
                     U1.dataTable3.Rows.Add(CustomersRow);
 
                     string st_ft = CustomersRow[1].ToString() + "_FT";
@@ -1315,16 +1315,16 @@ namespace Win_Opt
                         CustomersRow = U1.dataTable1.NewRow();
                         if (se.tiker.Contains(" "))
                         {
-                            garb1 = se.tiker.Split(' ');
+                            parts = se.tiker.Split(' ');
                         }
                         else
                         {
-                            string[] parts = se.tiker.Split('-'); garb1 = parts[1].Split('A'); garb1[0] += 'A';
+                            string[] dashParts = se.tiker.Split('-'); parts = dashParts[1].Split('A'); parts[0] += 'A';
                         }
 
                         CustomersRow[0] = se.tiker;
                         CustomersRow[1] = se.code;
-                        CustomersRow[2] = Convert.ToDouble(garb1[1]);
+                        CustomersRow[2] = Convert.ToDouble(parts[1]);
                         CustomersRow[9] = st_ft;
                         CustomersRow[10] = "CA";
                         CustomersRow[11] = se.maturity;
@@ -1341,16 +1341,16 @@ namespace Win_Opt
                             CustomersRow = U1.dataTable2.NewRow();
                             if (se.tiker.Contains(" "))
                             {
-                                garb1 = se.tiker.Split(' ');
+                                parts = se.tiker.Split(' ');
                             }
                             else
                             {
-                                string[] parts = se.tiker.Split('-'); garb1 = parts[1].Split('A'); garb1[0] += 'A';
+                                string[] dashParts = se.tiker.Split('-'); parts = dashParts[1].Split('A'); parts[0] += 'A';
                             }
 
                             CustomersRow[0] = se.tiker;
                             CustomersRow[1] = se.code;
-                            CustomersRow[2] = Convert.ToDouble(garb1[1]);
+                            CustomersRow[2] = Convert.ToDouble(parts[1]);
                             CustomersRow[9] = st_ft;
                             CustomersRow[10] = "PA";
                             CustomersRow[11] = se.maturity;
@@ -1371,9 +1371,9 @@ namespace Win_Opt
           if (se.security_type.Contains("FUT"))
           {
                 CustomersRow = U1.dataTable3.NewRow();
-                garb1 = symbol.Split('_');
-                CustomersRow[1] = garb1[0];
-                CustomersRow[0] = garb1[0];
+                parts = symbol.Split('_');
+                CustomersRow[1] = parts[0];
+                CustomersRow[0] = parts[0];
                 U1.dataTable3.Rows.Add(CustomersRow);
 
                 string st = CustomersRow[1].ToString() + "_FT";
@@ -1494,7 +1494,7 @@ namespace Win_Opt
                 U1.nComboBoxCommand2.Items.Clear();
                 U1.nComboBoxCommand3.Items.Clear();
                 securs = Program.DataManager.GetSymbols();
-                List<string> garb = new List<string>();
+                List<string> bases = new List<string>();
 
 
                 foreach (Security s in securs)
@@ -1521,7 +1521,7 @@ namespace Win_Opt
                                 {
                                     if (b)
                                     {
-                                        garb.Add(st);
+                                        bases.Add(st);
                                         break;
                                     }
                                 }
@@ -1530,10 +1530,10 @@ namespace Win_Opt
                     }
                 }
                 // Bases are sorted with "All" added first, so index 0 selects all.
-                garb.Sort();
+                bases.Sort();
 
                 U1.nComboBoxCommand1.Items.Add("All");
-                foreach (String s in garb)
+                foreach (String s in bases)
                 {
                     U1.nComboBoxCommand1.Items.Add(s);
                 }
@@ -1688,8 +1688,8 @@ namespace Win_Opt
             {
                 foreach (MyOrder order in mMyOrders.Values)
                 {
-                    long whu = order.mark_order_id;
-                    if ((whu >= Long_Identify) && (whu < 6000000))
+                    long mark = order.mark_order_id;
+                    if ((mark >= Long_Identify) && (mark < 6000000))
                     {
                         b1 = true;
                         Program.DataManager.CancelOrder(order.portfolio, order.id, "RTS_FUT", order.security, MyOrder.OrderType.CANCEL_ORDER);

@@ -353,7 +353,7 @@ namespace Win_Opt
                             var security_s = Program.DataManager.GetSymbol(name_s);
                             if (security_s != null && security_s.tiker.Contains(Win_Opt.tVolat[jVolat].name))
                             {
-                                double sspr, yinf2, YP, rr, ss1, cenabaz;
+                                double volat, T, moneyness, price, samt, cenabaz;
                                 double eprice = security_s.strike;
                                 cenabaz = 0;
                                 if (Win_Opt.U1.dataTable3.Rows.Count > 0)
@@ -368,7 +368,7 @@ namespace Win_Opt
                                         // its last 'M' (its last '_' for a quarterly OPT ticker);
                                         // it must match column 1 of dataTable3, whose Last price
                                         // becomes F. If no row matches or Last is empty, F stays 0
-                                        // and the log in YP is not finite.
+                                        // and the log in moneyness is not finite.
                                         int i = name_b.LastIndexOf('M');
                                         if (i < 0) i = name_b.LastIndexOf('_');
                                         name_b = name_b.Substring(0, i);
@@ -381,52 +381,52 @@ namespace Win_Opt
                                     }
                                 }
                                 // The smile model works in percent: samt is the mean volatility in
-                                // percent, YP is the log-moneyness -ln(F/E) scaled by samt and the
-                                // square root of years, times 100. Example: F=100, E=110, samt=30,
-                                // one year gives YP = 0.0953/30*100 ≈ 0.318.
-                                ss1 = Convert.ToDouble(Win_Opt.tVolat[jVolat].samt);//среднее
+                                // percent, moneyness is -ln(F/E) scaled by samt and the square root
+                                // of years, times 100. Example: F=100, E=110, samt=30, one year
+                                // gives moneyness = 0.0953/30*100 ≈ 0.318.
+                                samt = Convert.ToDouble(Win_Opt.tVolat[jVolat].samt);//среднее
                                 String s1 = security_s.maturity.ToString();
                                 // Year fraction from Tdays, which adds 19/24 of a day to the
                                 // remaining time, so expiry is counted to a point 19 hours after
                                 // the stored maturity moment; a past maturity yields 0.
-                                yinf2 = Tdays(Convert.ToDateTime(s1)) / 365;
-                                YP = -Math.Log(cenabaz / eprice) / ss1 / Math.Sqrt(yinf2) * 100;
-                                // Smile shape: sspr = samt * (1 + YP*betta/6 + YP²*lambda/24),
-                                // then clamped to the tuple's min and max, all in percent.
-                                // Example: samt=30, YP=0.318, betta=1, lambda=0 gives 30*(1+0.053)
-                                // ≈ 31.6.
-                                sspr = ss1 * (1 + YP / 6 * Convert.ToDouble(Win_Opt.tVolat[jVolat].betta) + YP * YP / 24 * Convert.ToDouble(Win_Opt.tVolat[jVolat].lambda));
+                                T = Tdays(Convert.ToDateTime(s1)) / 365;
+                                moneyness = -Math.Log(cenabaz / eprice) / samt / Math.Sqrt(T) * 100;
+                                // Smile shape: volat = samt * (1 + moneyness*betta/6 +
+                                // moneyness²*lambda/24), then clamped to the tuple's min and max, all
+                                // in percent. Example: samt=30, moneyness=0.318, betta=1, lambda=0
+                                // gives 30*(1+0.053) ≈ 31.6.
+                                volat = samt * (1 + moneyness / 6 * Convert.ToDouble(Win_Opt.tVolat[jVolat].betta) + moneyness * moneyness / 24 * Convert.ToDouble(Win_Opt.tVolat[jVolat].lambda));
                                 //форма произвольного- высоковолатильного актива
-                                if (sspr > Convert.ToDouble(Win_Opt.tVolat[jVolat].max)) sspr = Convert.ToDouble(Win_Opt.tVolat[jVolat].max);
-                                if (sspr < Convert.ToDouble(Win_Opt.tVolat[jVolat].min)) sspr = Convert.ToDouble(Win_Opt.tVolat[jVolat].min);
+                                if (volat > Convert.ToDouble(Win_Opt.tVolat[jVolat].max)) volat = Convert.ToDouble(Win_Opt.tVolat[jVolat].max);
+                                if (volat < Convert.ToDouble(Win_Opt.tVolat[jVolat].min)) volat = Convert.ToDouble(Win_Opt.tVolat[jVolat].min);
                                 // Tickers containing "CA" are priced as calls directly; all others
                                 // are priced as puts by put–call parity on a forward: put = call −
                                 // F + E.
                                 if (security_s.tiker.Contains("CA"))
                                 {
-                                    rr = RIHT((sspr) / 100, yinf2, eprice, cenabaz);
+                                    price = RIHT((volat) / 100, T, eprice, cenabaz);
                                 }
                                 else
                                 {
-                                    rr = RIHT((sspr) / 100, yinf2, eprice, cenabaz) - cenabaz + eprice;
+                                    price = RIHT((volat) / 100, T, eprice, cenabaz) - cenabaz + eprice;
                                 }
                                 int ii;
-                                double qq1;
-                                qq1 = security_s.step;
+                                double step;
+                                step = security_s.step;
                                 ii = 0;
                                 // The rounding digits are the decimal places of the price step
                                 // (0.05 gives 2, 0.5 gives 1); the exact comparisons below agree.
-                                ii = (decimal.GetBits((decimal)qq1)[3] >> 16) & 0xFF;
-                                if (qq1 == 0.1) ii = 1;
-                                if (qq1 == 0.01) ii = 2;
-                                if (qq1 == 0.001) ii = 3;
-                                if (qq1 == 0.0001) ii = 4;
-                                if (qq1 == 0.00001) ii = 5;
-                                theor_price = Math.Round(rr, ii);
+                                ii = (decimal.GetBits((decimal)step)[3] >> 16) & 0xFF;
+                                if (step == 0.1) ii = 1;
+                                if (step == 0.01) ii = 2;
+                                if (step == 0.001) ii = 3;
+                                if (step == 0.0001) ii = 4;
+                                if (step == 0.00001) ii = 5;
+                                theor_price = Math.Round(price, ii);
                                 // For options the Market_pr column carries the model volatility in
                                 // percent, not a price; it overwrites the yield value read from
                                 // the quote.
-                                Market_pr = sspr;
+                                Market_pr = volat;
                                 // Only the first started smile tuple whose name appears in the
                                 // ticker is applied.
                                 break;
