@@ -485,7 +485,7 @@ namespace Expozition
                     // today.
                     if (st.LastIndexOf("-") > 0 && Active_SecurityM.status == ITINConnection.Security.SecurityStatus.Normal)//если дата квартальная
                     {
-                        string[] OptnMM0 = st.Split('-');
+                        string[] baseParts = st.Split('-');
                         bool key = true;
 
                         foreach (ITINConnection.Security Opt in securs) //перебор опционов
@@ -494,7 +494,7 @@ namespace Expozition
                             DateTime ct = DateTime.Now;
                             TimeSpan tsa = Opt.maturity - ct;
 
-                            if ((Opt.security_type == "OPT" || Opt.security_type == "OPTM") && Opt.status == ITINConnection.Security.SecurityStatus.Normal && Opt.tiker.Contains(OptnMM0[0]) && tsa.Days > -1) //выбираем все опционы на актив 
+                            if ((Opt.security_type == "OPT" || Opt.security_type == "OPTM") && Opt.status == ITINConnection.Security.SecurityStatus.Normal && Opt.tiker.Contains(baseParts[0]) && tsa.Days > -1) //выбираем все опционы на актив 
                             {
                                 // key is never changed, so the first matching option adds the
                                 // future and breaks the loop; each future is listed at most once.
@@ -545,12 +545,12 @@ namespace Expozition
             U1.nComboBoxCommand3.Items.Add("Select a portfolio");
             
 
-            System.Collections.Generic.List<ITINConnection.UserAccount> uaccount1_1 = new System.Collections.Generic.List<ITINConnection.UserAccount>(Program.DataManager.GetAccounts());
-            if (uaccount1_1 != null)
+            System.Collections.Generic.List<ITINConnection.UserAccount> accounts = new System.Collections.Generic.List<ITINConnection.UserAccount>(Program.DataManager.GetAccounts());
+            if (accounts != null)
             {
                
-                uaccount1_1.Sort(ITINConnection.UserAccount.Comparer);
-                foreach (ITINConnection.UserAccount item1 in uaccount1_1)
+                accounts.Sort(ITINConnection.UserAccount.Comparer);
+                foreach (ITINConnection.UserAccount item1 in accounts)
                 {
                     if (item1.name.Contains("RF-") == true || item1.name.Contains("ST-") == true)
                     {
@@ -1198,8 +1198,8 @@ namespace Expozition
         /// </summary>
         private string UpSignature(string symbol)
         {
-            ITINConnection.Security io = Program.DataManager.GetSymbol(symbol);
-            if (io.security_type.Contains("OPT"))
+            ITINConnection.Security security = Program.DataManager.GetSymbol(symbol);
+            if (security.security_type.Contains("OPT"))
             {
                 ITINConnection.Security Option = Program.DataManager.GetSymbol(symbol);
                 DO = Option.maturity.ToString();
@@ -1211,10 +1211,10 @@ namespace Expozition
                     a = st.LastIndexOf('M');
                     st = st.Remove(a, 1);
                     st = st.Insert(a, "%");
-                    garb1 = st.Split('%');
+                    parts = st.Split('%');
                     CustomersRow = U1.dataTable3.NewRow();
-                    CustomersRow[1] = garb1[0];
-                    CustomersRow[0] = garb1[0];
+                    CustomersRow[1] = parts[0];
+                    CustomersRow[0] = parts[0];
 
                     U1.dataTable3.Rows.Add(CustomersRow);
                     string Fut = CustomersRow[1].ToString() + "_FT";
@@ -1228,21 +1228,21 @@ namespace Expozition
                     {
 
                         CustomersRow = U1.dataTable1.NewRow();
-                        if (Option.tiker.Contains(" ")) { garb1 = Option.tiker.Split(' '); }
+                        if (Option.tiker.Contains(" ")) { parts = Option.tiker.Split(' '); }
                         else//"BRX7CA64500" всё ок
                         {
                             string[] 
-                            aw = Option.tiker.Split('-');
+                            dashParts = Option.tiker.Split('-');
                             // Without a space, the strike is whatever follows the first 'A' after
                             // the dash. It is parsed as a double under the '.'-decimal culture set
                             // in the constructor.
-                            garb1 = aw[1].Split('A');
-                            garb1[0] = garb1[0] + "A";
+                            parts = dashParts[1].Split('A');
+                            parts[0] = parts[0] + "A";
                         }
                         
                         CustomersRow[0] = Option.tiker; //symbol
                         CustomersRow[1] = Option.code; //symbol
-                        CustomersRow[2] = Convert.ToDouble(garb1[1]);//Страйк график
+                        CustomersRow[2] = Convert.ToDouble(parts[1]);//Страйк график
                         CustomersRow[9] = Fut; //символ
 
                         CustomersRow[10] = "CA";
@@ -1258,18 +1258,18 @@ namespace Expozition
                     {
 
                         CustomersRow = U1.dataTable2.NewRow();
-                        if (Option.tiker.Contains(" ")) { garb1 = Option.tiker.Split(' '); }
+                        if (Option.tiker.Contains(" ")) { parts = Option.tiker.Split(' '); }
                         else//"BRX7CA64500 ok
                         {
                             string[]
-                            aw = Option.tiker.Split('-');
-                            garb1 = aw[1].Split('A');
-                            garb1[0] = garb1[0] + "A";
+                            dashParts = Option.tiker.Split('-');
+                            parts = dashParts[1].Split('A');
+                            parts[0] = parts[0] + "A";
                         }
                         
                         CustomersRow[0] = Option.tiker;
                         CustomersRow[1] = Option.code;
-                        CustomersRow[2] = Convert.ToDouble(garb1[1]);
+                        CustomersRow[2] = Convert.ToDouble(parts[1]);
                         CustomersRow[9] = Fut; //символ
                         CustomersRow[10] = "PA";
                         CustomersRow[11] = Option.maturity;
@@ -1286,10 +1286,10 @@ namespace Expozition
                     a = st.LastIndexOf('_');
                     st = st.Remove(a, 1);
                     st = st.Insert(a, "%");
-                    garb1 = st.Split('%');
+                    parts = st.Split('%');
                     CustomersRow = U1.dataTable3.NewRow();
-                    CustomersRow[1] = garb1[0];
-                    CustomersRow[0] = garb1[0];
+                    CustomersRow[1] = parts[0];
+                    CustomersRow[0] = parts[0];
 
                     U1.dataTable3.Rows.Add(CustomersRow);
 
@@ -1300,18 +1300,18 @@ namespace Expozition
                     {
 
                         CustomersRow = U1.dataTable1.NewRow();
-                        if (Option.tiker.Contains(" ")) { garb1 = Option.tiker.Split(' '); }
+                        if (Option.tiker.Contains(" ")) { parts = Option.tiker.Split(' '); }
                         else//"BRX7CA64500" всё ок
                         {
                             string[]
-                            aw = Option.tiker.Split('-');
-                            garb1 = aw[1].Split('A');
-                            garb1[0] = garb1[0] + "A";
+                            dashParts = Option.tiker.Split('-');
+                            parts = dashParts[1].Split('A');
+                            parts[0] = parts[0] + "A";
                         }
                         
                         CustomersRow[0] = Option.tiker;
                         CustomersRow[1] = Option.code;
-                        CustomersRow[2] = Convert.ToDouble(garb1[1]);
+                        CustomersRow[2] = Convert.ToDouble(parts[1]);
                         CustomersRow[9] = Fut; //символ
                         CustomersRow[10] = "CA";
                         CustomersRow[11] = Option.maturity;
@@ -1326,18 +1326,18 @@ namespace Expozition
                     {
 
                         CustomersRow = U1.dataTable2.NewRow();
-                        if (Option.tiker.Contains(" ")) { garb1 = Option.tiker.Split(' '); }
+                        if (Option.tiker.Contains(" ")) { parts = Option.tiker.Split(' '); }
                         else//"BRX7CA64500" всё ок
                         {
                             string[]
-                            aw = Option.tiker.Split('-');
-                            garb1 = aw[1].Split('A');
-                            garb1[0] = garb1[0] + "A";
+                            dashParts = Option.tiker.Split('-');
+                            parts = dashParts[1].Split('A');
+                            parts[0] = parts[0] + "A";
                         }
                         
                         CustomersRow[0] = Option.tiker;
                         CustomersRow[1] = Option.code;
-                        CustomersRow[2] = Convert.ToDouble(garb1[1]);
+                        CustomersRow[2] = Convert.ToDouble(parts[1]);
                         CustomersRow[9] = Fut; //символ
                         CustomersRow[10] = "PA";
                         CustomersRow[11] = Option.maturity;
@@ -1349,12 +1349,12 @@ namespace Expozition
 
                 }
             }
-            if (io.security_type.Contains("FUT"))
+            if (security.security_type.Contains("FUT"))
             {
                 CustomersRow = U1.dataTable3.NewRow();
-                garb1 = symbol.Split('_');
-                CustomersRow[1] = garb1[0];
-                CustomersRow[0] = garb1[0];
+                parts = symbol.Split('_');
+                CustomersRow[1] = parts[0];
+                CustomersRow[0] = parts[0];
                 U1.dataTable3.Rows.Add(CustomersRow);
                 string Fut = CustomersRow[1].ToString() + "_FT";
                 Program.DataManager.UnsubscribeQuotes("RTS_FUT", Fut, r1);
@@ -1507,7 +1507,7 @@ namespace Expozition
         public int nRow;
         System.Data.DataRow CustomersRow;
         System.Data.DataTable VdataTable8;
-        public string[] garb1;
+        public string[] parts;
         public int a;
         public string DO; // maturity date
     }

@@ -526,7 +526,7 @@ namespace Expozition
                                 }
 
 
-                                double deltaVol = Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].samt);//Улыбка
+                                double samt = Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].samt);//Улыбка
                                 String data_ex = code.maturity.ToString();//Дата экспирации опциона
                                 // Time to expiry in years on a 365-day basis. Tdays returns 0 once
                                 // expiry has passed.
@@ -534,11 +534,11 @@ namespace Expozition
                                 // Smile coordinate: log-moneyness scaled by the base volatility
                                 // and the square root of time, times 100. At F == Xi it is 0, so V
                                 // below equals samt exactly.
-                                double dk = -(Math.Log(F / Xi) / deltaVol / Math.Sqrt(T)) * 100;
+                                double dk = -(Math.Log(F / Xi) / samt / Math.Sqrt(T)) * 100;
                                 // Smile volatility in percent: samt * (1 + dk/6 * betta + dk²/24 *
                                 // lambda). Example: samt=30, dk=10, betta=0.1, lambda=0 gives 30 *
                                 // (1 + 10/6 * 0.1) = 35.
-                                double V = deltaVol * (1 + (dk / 6) * Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].betta) + (dk * dk / 24) * Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].lambda));
+                                double V = samt * (1 + (dk / 6) * Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].betta) + (dk * dk / 24) * Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].lambda));
                                 // The clamp is applied after the smile formula, so max and min
                                 // bound the final volatility, not samt.
                                 if (V > Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].max)) V = Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].max);
