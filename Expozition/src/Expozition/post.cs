@@ -247,11 +247,11 @@ namespace Expozition
 
                     if (MyOrder.IsActive(my))
                     {
-                        var code = SmartX.Program.DataManager.GetSymbol(my.security);
+                        var security = SmartX.Program.DataManager.GetSymbol(my.security);
                        
                         // Only active option and futures orders are kept, keyed by order id. An
                         // inactive order is removed whatever its type.
-                        if (code == null || (!code.security_type.Contains("OPT") && !code.security_type.Contains("FUT"))) continue;
+                        if (security == null || (!security.security_type.Contains("OPT") && !security.security_type.Contains("FUT"))) continue;
                        
                         Win_Opt.mMyOrders[my.id] = my;
 
@@ -280,34 +280,34 @@ namespace Expozition
             lock (Win_Opt._lockerPos)
             {
                 openposs = openpos;
-                Security code;
+                Security security;
 
-                foreach (OpenPos odd in openposs)
+                foreach (OpenPos openPos in openposs)
                 {
 
                     // A zero amount means the position is closed, so its entry is removed.
-                    if (odd.amount != 0)
+                    if (openPos.amount != 0)
                     {
 
 
-                        code = SmartX.Program.DataManager.GetSymbol(odd.security);
+                        security = SmartX.Program.DataManager.GetSymbol(openPos.security);
                         
 
-                        if (code == null || (!code.security_type.Contains("OPT") && !code.security_type.Contains("FUT"))) continue;
+                        if (security == null || (!security.security_type.Contains("OPT") && !security.security_type.Contains("FUT"))) continue;
                        
                         // Positions are keyed by security code concatenated with portfolio name.
-                        Win_Opt.mOpenPos[code.code + odd.portfolio] = odd;
+                        Win_Opt.mOpenPos[security.code + openPos.portfolio] = openPos;
 
 
 
                     }
                     else
                     {
-                        code = SmartX.Program.DataManager.GetSymbol(odd.security);
+                        security = SmartX.Program.DataManager.GetSymbol(openPos.security);
 
                         // When the symbol cannot be resolved the key cannot be built, and the
                         // entry is left in place.
-                        if (code != null) Win_Opt.mOpenPos.Remove(code.code + odd.portfolio);
+                        if (security != null) Win_Opt.mOpenPos.Remove(security.code + openPos.portfolio);
                     }
 
                 }
@@ -485,14 +485,14 @@ namespace Expozition
                         {
 
 
-                            var code = SmartX.Program.DataManager.GetSymbol(name_s);
+                            var security = SmartX.Program.DataManager.GetSymbol(name_s);
 
 
 
-                            if (code != null && code.tiker.Contains(WinOptWnd.Win_Opt.tVolat[ii].name))
+                            if (security != null && security.tiker.Contains(WinOptWnd.Win_Opt.tVolat[ii].name))
                             {
                               
-                                double Xi = code.strike;
+                                double Xi = security.strike;
                                 double F = 0;//фьючерс
 
 
@@ -505,7 +505,7 @@ namespace Expozition
                                         CustomersRow = WinOptWnd.Win_Opt.U1.dataTable13.Rows[j];
 
                                         var xstr = CustomersRow[1].ToString();
-                                        var tiker = code.tiker;
+                                        var tiker = security.tiker;
                                         int mPos = tiker.LastIndexOf('M');
                                         // The ticker is cut at its last 'M' to get the futures
                                         // name stored in column 1; a quarterly OPT ticker, with
@@ -527,7 +527,7 @@ namespace Expozition
 
 
                                 double samt = Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].samt);//Улыбка
-                                String data_ex = code.maturity.ToString();//Дата экспирации опциона
+                                String data_ex = security.maturity.ToString();//Дата экспирации опциона
                                 // Time to expiry in years on a 365-day basis. Tdays returns 0 once
                                 // expiry has passed.
                                 double T = Tdays(Convert.ToDateTime(data_ex)) / 365;//Период до экпирации опциона
@@ -544,35 +544,35 @@ namespace Expozition
                                 if (V > Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].max)) V = Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].max);
                                 if (V < Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].min)) V = Convert.ToDouble(WinOptWnd.Win_Opt.tVolat[ii].min);
 
-                                double answ;
+                                double price;
 
-                                if (code.tiker.Contains("CA"))
-                                { answ = RIHT(V / 100, T, Xi, F); }
+                                if (security.tiker.Contains("CA"))
+                                { price = RIHT(V / 100, T, Xi, F); }
                                 else
                                 {
                                     // A put is priced by parity from the undiscounted call: P = C
                                     // - F + X.
-                                    answ = RIHT(V / 100, T, Xi, F) - F + Xi;
+                                    price = RIHT(V / 100, T, Xi, F) - F + Xi;
                                 }
 
                                 int round = 0;
-                                double ss = code.step;
+                                double step = security.step;
                             
                                 // Rounding digits are the decimal places of the price step (0.05
                                 // gives 2); the exact comparisons below agree.
-                                round = (decimal.GetBits((decimal)ss)[3] >> 16) & 0xFF;
-                                if (ss == 0.1) round = 1;
-                                if (ss == 0.01) round = 2;
-                                if (ss == 0.001) round = 3;
-                                if (ss == 0.0001) round = 4;
-                                if (ss == 0.00001) round = 5;
+                                round = (decimal.GetBits((decimal)step)[3] >> 16) & 0xFF;
+                                if (step == 0.1) round = 1;
+                                if (step == 0.01) round = 2;
+                                if (step == 0.001) round = 3;
+                                if (step == 0.0001) round = 4;
+                                if (step == 0.00001) round = 5;
 
-                                theor_price = Math.Round(answ, round);
+                                theor_price = Math.Round(price, round);
                                 Market_pr = V;
 
 
 
-                            }//if(code.tiker.Contains(WinOptWnd.Win_Opt.tVolat[ii].name))
+                            }//if(security.tiker.Contains(WinOptWnd.Win_Opt.tVolat[ii].name))
                         }
                     }
                 }
