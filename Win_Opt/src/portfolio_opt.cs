@@ -436,10 +436,10 @@ namespace Win_Opt
                         }
                     }
                 }
-                // reload stays true only when the security is not in dataTable1; only then is
+                // notFound stays true only when the security is not in dataTable1; only then is
                 // dataTable2 searched, so a security listed in both tables updates only
                 // dataTable1.
-                bool reload = true;
+                bool notFound = true;
                 if (Win_Opt.U1.dataTable1 != null)
                 {
                     for (int i = 0; i < Win_Opt.U1.dataTable1.Rows.Count; i++)
@@ -455,14 +455,14 @@ namespace Win_Opt
                                 CustomersRow[6] = theor_price.ToString();
                                 CustomersRow[7] = Market_pr.ToString();
                                 CustomersRow[8] = quote.step_price.ToString();
-                                reload = false;
+                                notFound = false;
                                 break;
                             }
                         }
                     }
                 }
   
-                if (reload)
+                if (notFound)
                 {
                     if (Win_Opt.U1.dataTable2 != null)
                     {
@@ -538,14 +538,14 @@ namespace Win_Opt
                                 CustomersRow[7] = Market_pr.ToString();
                                 CustomersRow[8] = quote.step_price.ToString();
 
-                                reload = false;
+                                notFound = false;
                             }
                         }
                     }
                 }
-                // reload is reset to false by dataTable1 or dataTable11, so dataTable12 is updated
+                // notFound is reset to false by dataTable1 or dataTable11, so dataTable12 is updated
                 // only when neither of them holds the security.
-                if (reload)
+                if (notFound)
                 {
                     if (Win_Opt.U1.dataTable12 != null)
                     {

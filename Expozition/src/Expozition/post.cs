@@ -470,7 +470,7 @@ namespace Expozition
                 name_s = quote.security_name;
 
                 DataRow CustomersRow;
-                bool labl;
+                bool notFound;
 
 
                 // Instruments ending in "_FT" are futures. They keep the prices from the quote and
@@ -583,7 +583,7 @@ namespace Expozition
                 }
                 WinOptWnd.Win_Opt.time_creado = quote.coupon_date;
                 WinOptWnd.Win_Opt.time_creado1 = quote.datetime;           // дата
-                labl = true;
+                notFound = true;
 
                 if (WinOptWnd.Win_Opt.U1.dataTable1 != null)
                 {
@@ -604,7 +604,7 @@ namespace Expozition
                                 CustomersRow[6] = theor_price.ToString();
                                 CustomersRow[7] = Market_pr.ToString();
                                 CustomersRow[8] = quote.step_price.ToString();
-                                labl = false;
+                                notFound = false;
                                 break;
 
 
@@ -615,7 +615,7 @@ namespace Expozition
 
 
                 // dataTable2 is written only when the security was not found in dataTable1.
-                if (labl)
+                if (notFound)
                 {
                     if (WinOptWnd.Win_Opt.U1.dataTable2 != null)
                     {
@@ -712,7 +712,7 @@ namespace Expozition
                                 CustomersRow[7] = Market_pr.ToString();
                                 CustomersRow[8] = quote.step_price.ToString();
 
-                                labl = false;
+                                notFound = false;
 
                             } // if(CustomersRow
 
@@ -724,7 +724,7 @@ namespace Expozition
 
                 // dataTable12 is written only when the security was found in neither dataTable1
                 // nor dataTable11.
-                if (labl)
+                if (notFound)
                 {
                     if (WinOptWnd.Win_Opt.U1.dataTable12 != null)
                     {
